@@ -1,0 +1,9 @@
+namespace FISCA.Deployment
+{
+    public class AppNameResolver
+    {
+        public AppNameResolver()
+        {
+        }
+    }
+}
