@@ -60,6 +60,10 @@ namespace FISCA
 
             Info = appInfo;
 
+            // Records the DSA trips to log/performance-*.xml and hands them to TripStatistics.Default.
+            PerformanceService.RegisterService();
+            HttpWatcher = new Internal.HttpTripWatcher(FISCA.DSAClient.Connection.DefaultHttpManager);
+
             // Limits concurrent HTTP connections per host to 5 for the whole process.
             ServicePointManager.DefaultConnectionLimit = 5;
 

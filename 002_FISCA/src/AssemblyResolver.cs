@@ -33,7 +33,7 @@ namespace FISCA
             {
                 if (module.IsAvailable && module.IsLoaded == false)
                 {
-                    string[] asmFiles = module.AssemblyProber.GetFiles();
+                    IEnumerable<string> asmFiles = module.AssemblyProber.GetFiles();
                     foreach (string asmFile in asmFiles)
                     {
                         // A file already mapped under some name is not read again.

@@ -53,7 +53,7 @@ namespace FISCA
 
         public static DynamicObject DiscoverAPI(string name)
         {
-            return ServiceProvider.Discover(name);
+            return ServiceProvider.Discover(name) as DynamicObject;
         }
     }
 }

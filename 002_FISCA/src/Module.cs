@@ -42,7 +42,7 @@ namespace FISCA
             this.Uri = string.Empty;
             this.IsAutoUpdate = true;
             this.InstallFolder = string.Empty;
-            this.VersionOption = VersionOption.Release;
+            this.VersionOption = VersionOption.Stable;
             this.IsAddition = false;
             this.IsLocalModule = true;
             this.IsLoaded = false;
@@ -367,13 +367,13 @@ namespace FISCA
                 if (each.ElementText("Type").ToLower() == Module.FiscaAEModuleType.ToLower())
                 {
                     if (each.XPathSelectElement("Config/Content/VersionOption") == null)
-                        module.VersionOption = VersionOption.Release;
+                        module.VersionOption = VersionOption.Stable;
                     else
                         module.VersionOption = GetVersionOption(each.XPathSelectElement("Config/Content/VersionOption").Value);
                 }
                 else
                 {
-                    module.VersionOption = VersionOption.Release;
+                    module.VersionOption = VersionOption.Stable;
                 }
 
                 modules.Add(module);
@@ -440,14 +440,14 @@ namespace FISCA
                 case 2:             //alpha
                     return VersionOption.Alpha;
                 default:
-                    return VersionOption.Release;
+                    return VersionOption.Stable;
             }
         }
 
         internal static VersionOption GetVersionOption(string option)
         {
             // Matching ignores case, so "beta" and "Beta" both give Beta, and unknown text gives
-            // Release. The option must not be null.
+            // Stable. The option must not be null.
             switch (option.ToUpper())
             {
                 case "ALPHA":
@@ -455,7 +455,7 @@ namespace FISCA
                 case "BETA":
                     return VersionOption.Beta;
                 default:
-                    return VersionOption.Release;
+                    return VersionOption.Stable;
             }
         }
         #endregion  

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Windows;
 using System.Reflection;
 
 namespace FISCA
@@ -65,7 +64,8 @@ namespace FISCA
 
 		public void DisplayConflictMessage()
 		{
-			if (HasConflict) MessageBox.Show(GetConflictMessage());
+			// A Windows Forms message box: WPF's is not available on Mono.
+			if (HasConflict) System.Windows.Forms.MessageBox.Show(GetConflictMessage());
 		}
 	}
 }

@@ -38,7 +38,7 @@ namespace FISCA.Tasks
 			}
 			else
 			{
-				List<Module> _installs = Module.GetInstallModuleList();
+				List<Module> _installs = new List<Module>(Module.GetInstallModuleList());
 
 				installs.AddRange(_installs);
 			}
@@ -56,7 +56,7 @@ namespace FISCA.Tasks
             {
                 IsAutoUpdate = false,
                 IsAddition = true,
-				VersionOption = VersionOption.STABLE,
+				VersionOption = VersionOption.Stable,
                 InstallFolder = Path.Combine(
 				  RTContext.BaseDirectory,					
 				  DefaultModulesFolder),
@@ -83,7 +83,7 @@ namespace FISCA.Tasks
 					{
 						IsAutoUpdate = false,
 						IsAddition = true,
-						VersionOption = VersionOption.STABLE,
+						VersionOption = VersionOption.Stable,
 						InstallFolder = Path.Combine(RTContext.AddModulesPath, folder.Value),
 					};
 
@@ -98,7 +98,7 @@ namespace FISCA.Tasks
 			{
 				// For base modules, a Url whose AccessPoint attribute differs from the signed-in
 				// access point is skipped.
-				if (!isAddModule && url.AttributeText("AccessPoint") != DSA.DSAServices.AccessPoint)
+				if (!isAddModule && url.AttributeText("AccessPoint") != DSAServices.AccessPoint)
 					continue;
 
 				if (url.AttributeBool("Enabled", false) == true)
@@ -118,12 +118,12 @@ namespace FISCA.Tasks
 
 					VersionOption option;
 
-					// A missing or unrecognized VersionOption falls back to STABLE. This TryParse
-					// overload is case-sensitive, so "beta" does not match BETA.
+					// A missing or unrecognized VersionOption falls back to Stable. This TryParse
+					// overload is case-sensitive, so "beta" does not match Beta.
 					if (Enum.TryParse<VersionOption>(url.AttributeText("VersionOption"), out option))
 						m.VersionOption = option;
 					else
-						m.VersionOption = VersionOption.STABLE;
+						m.VersionOption = VersionOption.Stable;
 
 					installs.Add(m);
 				}

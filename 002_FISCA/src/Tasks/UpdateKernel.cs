@@ -36,18 +36,18 @@ namespace FISCA.Tasks
             kmodule.IsAutoUpdate = true;
             kmodule.IsAddition = false;
             kmodule.InstallFolder = baseFolder;
-			kmodule.VersionOption = VersionOption.STABLE;
+			kmodule.VersionOption = VersionOption.Stable;
 
 			if (RTContext.IsDiagMode)
 			{
-				// ALPHA, BETA or STABLE sets the channel. Any other value gives null, which keeps
-				// STABLE and turns auto-update off.
+				// ALPHA, BETA or STABLE, in any case, sets the channel. Any other value gives null, which keeps
+				// Stable and turns auto-update off.
 				var isBeta = GetVersionOption();
 
 				if (isBeta.HasValue)
 					kmodule.VersionOption = isBeta.Value;
 				else
-					kmodule.VersionOption = VersionOption.STABLE;
+					kmodule.VersionOption = VersionOption.Stable;
 
 				kmodule.IsAutoUpdate = isBeta.HasValue;
 			}
@@ -95,24 +95,24 @@ namespace FISCA.Tasks
 
 		private static VersionOption? GetVersionOption()
 		{
-			// Starts as STABLE, which is returned unchanged outside diagnostics mode.
-			VersionOption? option = VersionOption.STABLE;
+			// Starts as Stable, which is returned unchanged outside diagnostics mode.
+			VersionOption? option = VersionOption.Stable;
 
 			if (RTContext.IsDiagMode)
 			{
-				// ToUpper makes the match case-insensitive; for example, "beta" selects BETA.
+				// ToUpper makes the match case-insensitive; for example, "beta" selects Beta.
 				string release = RTContext.DiagArgs.GetString("FISCAKernelRelease", "").ToUpper();
 
 				switch (release)
 				{
 					case "ALPHA":
-						option = VersionOption.ALPHA;
+						option = VersionOption.Alpha;
 						break;
 					case "BETA":
-						option = VersionOption.BETA;
+						option = VersionOption.Beta;
 						break;
 					case "STABLE":
-						option = VersionOption.STABLE;
+						option = VersionOption.Stable;
 						break;
 					default:
 						option = null;

@@ -1,0 +1,155 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using FISCA.DSAClient.HttpUtil;
+
+namespace FISCA.Internal
+{
+    /// <summary>
+    /// 網路監視器：列出 HttpManager 每一趟完成的 DSA 連線。It runs on its own thread
+    /// (SystemForm.PopupServiceTracer) and closes when the main thread ends.
+    /// </summary>
+    internal class ServiceTracer : Form
+    {
+        private readonly ConcurrentQueue<Tuple<HttpTrip, PerformanceRecord>> Pending = new ConcurrentQueue<Tuple<HttpTrip, PerformanceRecord>>();
+        private readonly Thread MainThread;
+        private readonly HttpManager Manager;
+        private readonly ListView lvTrips;
+        private readonly TextBox txtDetail;
+        private readonly System.Windows.Forms.Timer timer;
+
+        public ServiceTracer(Thread mainThread, HttpManager manager)
+        {
+            MainThread = mainThread;
+            Manager = manager;
+
+            Text = "網路監視器";
+            ClientSize = new Size(900, 560);
+
+            lvTrips = new ListView
+            {
+                Dock = DockStyle.Fill,
+                View = View.Details,
+                FullRowSelect = true,
+                MultiSelect = false,
+                HideSelection = false,
+            };
+            foreach (var column in new[] { "時間", "服務", "合約", "狀態", "耗時(ms)", "伺服器(ms)", "送出(bytes)", "接收(bytes)", "網址" })
+                lvTrips.Columns.Add(column, 90);
+            lvTrips.Columns[1].Width = 220;
+            lvTrips.Columns[8].Width = 260;
+            lvTrips.SelectedIndexChanged += delegate { ShowDetail(); };
+
+            txtDetail = new TextBox
+            {
+                Dock = DockStyle.Bottom,
+                Height = 220,
+                Multiline = true,
+                ReadOnly = true,
+                WordWrap = false,
+                ScrollBars = ScrollBars.Both,
+                Font = new Font(FontFamily.GenericMonospace, 9F),
+            };
+
+            Controls.Add(lvTrips);
+            Controls.Add(new Splitter { Dock = DockStyle.Bottom });
+            Controls.Add(txtDetail);
+
+            Manager.TripCompleted += Manager_TripCompleted;
+
+            timer = new System.Windows.Forms.Timer { Interval = 300 };
+            timer.Tick += delegate { Timer_Tick(); };
+            timer.Start();
+
+            FormClosed += delegate
+            {
+                timer.Stop();
+                Manager.TripCompleted -= Manager_TripCompleted;
+            };
+        }
+
+        /// <summary>
+        /// Raised on the thread that made the trip: the trip is only queued here.
+        /// </summary>
+        private void Manager_TripCompleted(object sender, HttpTripEventArgs e)
+        {
+            // PerformanceRecord reads the service, contract and server time from the envelopes.
+            PerformanceRecord record = new PerformanceRecord(FISCA.Authentication.DSAServices.AccessPoint, e.Trip, new List<PerformanceRecord.FrameInfo>());
+            Pending.Enqueue(Tuple.Create(e.Trip, record));
+        }
+
+        private void Timer_Tick()
+        {
+            if (!MainThread.IsAlive)
+            {
+                Close();
+                return;
+            }
+
+            Tuple<HttpTrip, PerformanceRecord> trip;
+            while (Pending.TryDequeue(out trip))
+            {
+                PerformanceRecord record = trip.Item2;
+                ListViewItem item = new ListViewItem(new[]
+                {
+                    record.Timestamp.ToString("HH:mm:ss"),
+                    record.Service,
+                    record.Contract,
+                    trip.Item1.Status.ToString(),
+                    record.TotalSpendTime.ToString(),
+                    record.ServerSpendTime.ToString(),
+                    record.TotalBytesToSend.ToString(),
+                    record.TotalBytesToReceive.ToString(),
+                    record.TargetUrl,
+                });
+                item.Tag = trip;
+                if (record.Error != null)
+                    item.ForeColor = Color.Red;
+
+                lvTrips.Items.Add(item).EnsureVisible();
+            }
+        }
+
+        private void ShowDetail()
+        {
+            if (lvTrips.SelectedItems.Count == 0)
+                return;
+
+            var trip = (Tuple<HttpTrip, PerformanceRecord>)lvTrips.SelectedItems[0].Tag;
+            StringBuilder text = new StringBuilder();
+            text.AppendLine("=== Request ===");
+            text.AppendLine(FormatXml(trip.Item1.Request));
+            text.AppendLine("=== Response ===");
+            text.AppendLine(FormatXml(trip.Item1.Response));
+            if (trip.Item1.Error != null)
+            {
+                text.AppendLine("=== Error ===");
+                text.AppendLine(trip.Item1.Error.ToString());
+            }
+
+            txtDetail.Text = text.ToString().Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
+        }
+
+        private static string FormatXml(byte[] data)
+        {
+            if (data == null)
+                return string.Empty;
+
+            string text = Encoding.UTF8.GetString(data);
+            try
+            {
+                return XElement.Parse(text).ToString();
+            }
+            catch (Exception)
+            {
+                // Not XML: shown as it came.
+                return text;
+            }
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using FISCA;
+using Xunit;
+
+// The kernel keeps its state in statics (RTContext, MotherForm, DSAServices, Features), and the
+// forms need one thread at a time: the tests of this assembly run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Kernel.Tests
+{
+    /// <summary>J8: the module API of the kernel.</summary>
+    public class ModuleApiTests
+    {
+        [Fact]
+        public void WizardBackupReturnsToTheLastWizardStepPastPlainFeatures()
+        {
+            var calls = new List<string>();
+            int third = 0;
+            Features.Register("j8.wiz.first", args => { calls.Add("first"); return ContinueDirection.Next; });
+            Features.Register("j8.wiz.plain", args => { calls.Add("plain"); });
+            Features.Register("j8.wiz.third", args =>
+            {
+                calls.Add("third");
+                return ++third == 1 ? ContinueDirection.Backup : ContinueDirection.Next;
+            });
+
+            var arg = new ArgDictionary();
+            Features.Invoke(arg, "j8.wiz.first", "j8.wiz.plain", "j8.wiz.third");
+
+            // Backup from the third step passes over the plain feature, which cannot be backed up to.
+            Assert.Equal(new[] { "first", "plain", "third", "first", "plain", "third" }, calls);
+        }
+
+        [Fact]
+        public void WizardSkipGoesOnInTheLastDirectionAndCancelStops()
+        {
+            var calls = new List<string>();
+            Features.Register("j8.skip.a", args => { calls.Add("a"); return ContinueDirection.Next; });
+            Features.Register("j8.skip.b", args => { calls.Add("b"); return ContinueDirection.Skip; });
+            Features.Register("j8.skip.c", args => { calls.Add("c"); return ContinueDirection.Cancel; });
+            Features.Register("j8.skip.d", args => { calls.Add("d"); return ContinueDirection.Next; });
+
+            Features.Invoke(null, "j8.skip.a", "j8.skip.b", "j8.skip.c", "j8.skip.d");
+
+            Assert.Equal(new[] { "a", "b", "c" }, calls);
+        }
+
+        [Fact]
+        public void RegisterRefusesATakenCodeButReplacesATriedOne()
+        {
+            Assert.True(Features.TryRegister("j8.taken", args => { }));
+            Features.Register("j8.taken", args => ContinueDirection.Cancel);
+
+            Assert.Equal(ContinueDirection.Cancel, Features.Invoke("j8.taken"));
+            Assert.Throws<FeatureException>(() => Features.Register("j8.taken", args => { }));
+            Assert.Throws<ArgumentException>(() => Features.Register("j8 bad code", args => { }));
+            Assert.Throws<FeatureException>(() => Features.Invoke("j8.missing"));
+        }
+
+        [Fact]
+        public void DeployParametersComeFromTheModuleUrl()
+        {
+            string folder = Path.GetDirectoryName(typeof(ModuleApiTests).Assembly.Location);
+            var module = new Module("http://update.example/app/app.xml#School=North&Mode=a%20b") { InstallFolder = folder };
+            RTContext.Modules = new ModuleCollection(new List<Module> { module });
+
+            DeployParameters found = Module.GetCurrentModule(typeof(ModuleApiTests)).GetDeployParametsers();
+
+            Assert.Equal("North", found["school"]);
+            Assert.Equal("a b", found["Mode"]);
+            Assert.Empty(new Module("http://update.example/app/app.xml").GetDeployParametsers());
+        }
+
+        [Fact]
+        public void ErrorBoxShowsTheMessageAndTheExceptionReport()
+        {
+            string message = null, detail = null;
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                Form shown = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Name == "ErrorForm");
+                if (shown == null) return;
+                timer.Stop();
+                message = shown.Controls["lblMessage"].Text;
+                detail = shown.Controls["txtDetail"].Text;
+                shown.Close();
+            };
+            timer.Start();
+
+            ErrorBox.Show("讀取失敗", new InvalidOperationException("disk gone"));
+
+            Assert.Equal("讀取失敗", message);
+            Assert.Contains("disk gone", detail);
+            Assert.Contains("InvalidOperationException", detail);
+        }
+    }
+}
