@@ -11,6 +11,13 @@ namespace FISCA
     /// </summary>
     public static class AppLauncher
     {
+        static AppLauncher()
+        {
+            // As AppActivator does for the app's domain: the InteropServiceProvider handed to the
+            // app lives here, and must not be released while the app holds it.
+            System.Runtime.Remoting.Lifetime.LifetimeServices.LeaseTime = TimeSpan.Zero;
+        }
+
         /// <summary>
         /// 執行應用程式，直到它結束。找到重複載入的組件時(已顯示訊息)不執行並直接返回；
         /// 找不到或無法建立應用程式類別時擲回 ApplicationStartupException。

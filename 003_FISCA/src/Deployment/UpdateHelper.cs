@@ -283,7 +283,9 @@ namespace FISCA.Deployment
             {
                 DownloadStarted(this, EventArgs.Empty);
             } else {
-                Dispatcher.Invoke(new Action(() => OnDownloadStarted()));
+                // Invoke(Action) is missing from Mono's WindowsBase, which failed this method at JIT time
+                // even on the owning thread; this overload is the same synchronous Send-priority call.
+                Dispatcher.Invoke(DispatcherPriority.Send, new Action(() => OnDownloadStarted()));
             }
         }
 
@@ -313,7 +315,7 @@ namespace FISCA.Deployment
             }
             else
             {
-                Dispatcher.Invoke(new Action(() => OnDownloadCompleted()));
+                Dispatcher.Invoke(DispatcherPriority.Send, new Action(() => OnDownloadCompleted()));
             }
         }
 
