@@ -26,7 +26,7 @@ namespace DSAServer
                 string name = ((string)user.Element("UserName") ?? "").Trim();
                 if (name == "")
                     throw new ServiceException(RuleBroken, "帳號不可空白。");
-                if (FindUser(name) != null || users.Count(u => string.Equals(((string)u.Element("UserName")).Trim(), name, System.StringComparison.OrdinalIgnoreCase)) > 1)
+                if (FindUser(name) != null || users.Count(u => string.Equals(((string)u.Element("UserName") ?? "").Trim(), name, System.StringComparison.OrdinalIgnoreCase)) > 1)
                     throw new ServiceException(RuleBroken, "帳號已存在：" + name);
                 if (user.Element("Field") == null || ((string)user.Element("Field").Element("Password") ?? "") == "")
                     throw new ServiceException(RuleBroken, "密碼不可空白：" + name);

@@ -63,7 +63,7 @@ namespace DSAServer
         {
             Port = port;
             DataFile = Path.GetFullPath(dataFile);
-            StaticRoot = Path.GetFullPath(staticRoot);
+            StaticRoot = Path.GetFullPath(staticRoot).TrimEnd(Path.DirectorySeparatorChar);
             Data = XElement.Load(DataFile);
 
             // The service table: every method marked [Service] in any part of this partial class.
@@ -87,7 +87,9 @@ namespace DSAServer
 
         public void Start()
         {
-            _listener.Prefixes.Add(BaseUrl + "/");
+            // Mono's listener takes proxy-style requests (absolute URL of another host) only on a
+            // wildcard prefix, which binds every interface: requests from other machines are refused below.
+            _listener.Prefixes.Add("http://*:" + Port + "/");
             _listener.Start();
             new Thread(Listen) { IsBackground = true }.Start();
         }
@@ -110,7 +112,9 @@ namespace DSAServer
             HttpListenerRequest request = context.Request;
             try
             {
-                if (!ServedHosts.Contains(request.Url.Host, StringComparer.OrdinalIgnoreCase))
+                if (!IPAddress.IsLoopback(request.RemoteEndPoint.Address))
+                    Answer(context, 403, "text/plain", new byte[0]);
+                else if (!ServedHosts.Contains(request.Url.Host, StringComparer.OrdinalIgnoreCase))
                     Answer(context, 502, "text/plain", Encoding.UTF8.GetBytes("Host not served here: " + request.Url.Host));
                 else if (request.HttpMethod == "POST")
                 {
