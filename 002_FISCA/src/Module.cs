@@ -183,9 +183,42 @@ namespace FISCA
             return null;
         }
 
+        /// <summary>
+        /// 比對已安裝的檔案與 release.xml：遺失的檔案從紀錄中移除，內容不同的檔案記下實際摘要，
+        /// 下次更新時便會重新下載它們。
+        /// </summary>
         public void IsLocalFileConsistency()
-        { 
-        
+        {
+            // Local modules are never updated; a module not installed yet has nothing to check.
+            ReleaseManifest release = this.IsLocalModule ? null : this.GetReleaseManifest();
+            if (release == null)
+                return;
+
+            bool changed = false;
+            foreach (MediaFile file in release.ToList())
+            {
+                string path = System.IO.Path.Combine(this.InstallFolder, file.FullName);
+                if (!File.Exists(path))
+                {
+                    release.Remove(file);
+                    changed = true;
+                    continue;
+                }
+
+                // The same digest the update checks downloads with: SHA-1 of the bytes, Base64.
+                string digest;
+                using (var sha1 = new System.Security.Cryptography.SHA1Managed())
+                    digest = Convert.ToBase64String(sha1.ComputeHash(File.ReadAllBytes(path)));
+
+                if (digest != file.Digest)
+                {
+                    file.Digest = digest;
+                    changed = true;
+                }
+            }
+
+            if (changed)
+                release.Save(System.IO.Path.Combine(this.InstallFolder, ReleaseManifest.StandardFileName));
         }
 
         private AssemblyName GetAssemblyNames(List<XElement> attributes)

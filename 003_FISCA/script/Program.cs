@@ -40,6 +40,14 @@ namespace FISCA.Script
         private static void RunShadow(string scriptFile)
         {
             string self = typeof(Program).Assembly.Location;
+
+            // Copies left by earlier updates go first; one still running cannot be deleted on Windows.
+            foreach (string old in Directory.GetDirectories(Path.GetTempPath(), "fisca_script_*"))
+            {
+                try { Directory.Delete(old, true); }
+                catch (Exception) { }
+            }
+
             string folder = Path.Combine(Path.GetTempPath(), "fisca_script_" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             string copy = Path.Combine(folder, Path.GetFileName(self));
