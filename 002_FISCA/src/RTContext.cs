@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Linq;
 using System.Threading;
 using System.IO;
@@ -130,12 +132,7 @@ namespace FISCA
         {
             // An undefined constant and one defined with an empty value both return an empty
             // string. ConstantDefined tells them apart.
-            if (RTContext.DiagArgs == null)
-            {
-                return string.Empty;
-            }
-
-            foreach (XElement each in DiagArgs.GetArgument("DiagnosticsConstant").Elements())
+            foreach (XElement each in Constants())
             {
                 if (each.AttributeText("Name") == name)
                     return each.Value;
@@ -149,18 +146,23 @@ namespace FISCA
         /// </summary>
         public static bool ConstantDefined(string name)
         {
-            if (RTContext.DiagArgs == null)
-            {
-                return false;
-            }
-
-            foreach (XElement each in DiagArgs.GetArgument("DiagnosticsConstant").Elements())
+            foreach (XElement each in Constants())
             {
                 if (each.AttributeText("Name") == name)
                     return true;
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// The DiagnosticsConstant entries; none outside diagnostics mode or when the arguments
+        /// have no DiagnosticsConstant.
+        /// </summary>
+        private static IEnumerable<XElement> Constants()
+        {
+            XElement constants = RTContext.DiagArgs == null ? null : DiagArgs.GetArgument("DiagnosticsConstant");
+            return constants == null ? Enumerable.Empty<XElement>() : constants.Elements();
         }
         #endregion
 

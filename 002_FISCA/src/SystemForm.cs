@@ -49,6 +49,12 @@ namespace FISCA
         public static void PopupServiceTracer()
         {
             var main = System.Threading.Thread.CurrentThread;
+            if (OneUIThread)
+            {
+                new Internal.ServiceTracer(main, Connection.DefaultHttpManager).Show();
+                return;
+            }
+
             System.Threading.Thread thread = new Thread((x) =>
             {
                 new Internal.ServiceTracer(main, Connection.DefaultHttpManager).ShowDialog();
@@ -60,6 +66,15 @@ namespace FISCA
 
         public static void PopupConsole()
         {                        
+            if (OneUIThread)
+            {
+                RTConsoleForm form = new RTConsoleForm(RTContext.RTOutWriter);
+                RTContext.RTOutWriter.WriteLineOut += form.Writer_WriteLineOut;
+                form.FormClosed += delegate { RTContext.RTOutWriter.WriteLineOut -= form.Writer_WriteLineOut; };
+                form.Show();
+                return;
+            }
+
             var console = new System.Threading.Thread(() =>
                 {
                     RTConsoleForm rtConsole = new RTConsoleForm(RTContext.RTOutWriter);
@@ -95,6 +110,13 @@ namespace FISCA
                 }
             };
         }
+
+        /// <summary>
+        /// Under Mono, System.Drawing (libgdiplus, cairo) and the X11 driver are not safe for windows
+        /// on several threads: fonts break, a scroll hangs or the process aborts. There the console and
+        /// the tracer share the calling (UI) thread instead of running on threads of their own.
+        /// </summary>
+        private static readonly bool OneUIThread = Type.GetType("Mono.Runtime") != null;
 
         /// <summary>
         /// 顯示功能(流程)代碼之檢視工具。

@@ -62,10 +62,10 @@ namespace FISCA.Internal
                 new Label { Text = "網址", AutoSize = true, Margin = new Padding(3, 8, 0, 0) }, txtUrl, cboOption, btnInsert, btnDelete, btnOption);
             RefreshApps();
 
-            SplitContainer split = new SplitContainer { Dock = DockStyle.Fill, Orientation = Orientation.Horizontal, SplitterDistance = 260 };
-            split.Panel1.Controls.Add(grpModules);
-            split.Panel2.Controls.Add(grpApps);
-            Controls.Add(split);
+            grpApps.Dock = DockStyle.Bottom;
+            grpApps.Height = 240;
+            Controls.Add(grpModules);
+            Controls.Add(grpApps);
 
             // An update runs on a worker thread and marks the module's folder (IsDownloading);
             // the states are read again every second.
@@ -239,7 +239,8 @@ namespace FISCA.Internal
                     }
                 };
 
-                return form.ShowDialog(this) == DialogResult.OK && DSAServices.IsSysAdmin;
+                form.ShowDialog(this);
+                return DSAServices.IsSysAdmin;
             }
         }
 

@@ -8,8 +8,9 @@ namespace FISCA.Internal
 {
     /// <summary>
     /// 診斷視窗：顯示 RTOutWriter 已寫入的文字，並接著顯示每一行新的輸出。
-    /// Runs on its own thread (SystemForm.PopupConsole). Lines arrive on any thread through
-    /// Writer_WriteLineOut; they are queued and a timer on the form's own thread shows them.
+    /// Runs on a thread of its own (SystemForm.PopupConsole; under Mono on the UI thread). Lines
+    /// arrive on any thread through Writer_WriteLineOut; they are queued and a timer on the form's
+    /// thread shows them.
     /// </summary>
     internal class RTConsoleForm : Form
     {
@@ -34,13 +35,18 @@ namespace FISCA.Internal
                 Font = new Font(FontFamily.GenericMonospace, 9F),
                 Text = writer.WrittenText.Replace("\r\n", "\n").Replace("\n", Environment.NewLine),
             };
-
             Controls.Add(txtOutput);
 
             timer = new Timer { Interval = 200 };
             timer.Tick += delegate { ShowPending(); };
             timer.Start();
 
+            // Starts at the last line, nothing selected.
+            Shown += delegate
+            {
+                txtOutput.Select(txtOutput.TextLength, 0);
+                txtOutput.ScrollToCaret();
+            };
             FormClosed += delegate { timer.Stop(); };
         }
 

@@ -11,8 +11,9 @@ using FISCA.DSAClient.HttpUtil;
 namespace FISCA.Internal
 {
     /// <summary>
-    /// 網路監視器：列出 HttpManager 每一趟完成的 DSA 連線。It runs on its own thread
-    /// (SystemForm.PopupServiceTracer) and closes when the main thread ends.
+    /// 網路監視器：列出 HttpManager 每一趟完成的 DSA 連線，選一趟可看它的要求與回應。It runs on a
+    /// thread of its own (SystemForm.PopupServiceTracer; under Mono on the UI thread) and closes when
+    /// the main thread ends.
     /// </summary>
     internal class ServiceTracer : Form
     {
@@ -40,7 +41,7 @@ namespace FISCA.Internal
                 HideSelection = false,
             };
             foreach (var column in new[] { "時間", "服務", "合約", "狀態", "耗時(ms)", "伺服器(ms)", "送出(bytes)", "接收(bytes)", "網址" })
-                lvTrips.Columns.Add(column, 90);
+                lvTrips.Columns.Add(column, 80);
             lvTrips.Columns[1].Width = 220;
             lvTrips.Columns[8].Width = 260;
             lvTrips.SelectedIndexChanged += delegate { ShowDetail(); };
@@ -107,7 +108,7 @@ namespace FISCA.Internal
                     record.TotalBytesToReceive.ToString(),
                     record.TargetUrl,
                 });
-                item.Tag = trip;
+                item.Tag = trip.Item1;
                 if (record.Error != null)
                     item.ForeColor = Color.Red;
 
@@ -120,16 +121,16 @@ namespace FISCA.Internal
             if (lvTrips.SelectedItems.Count == 0)
                 return;
 
-            var trip = (Tuple<HttpTrip, PerformanceRecord>)lvTrips.SelectedItems[0].Tag;
+            HttpTrip trip = (HttpTrip)lvTrips.SelectedItems[0].Tag;
             StringBuilder text = new StringBuilder();
             text.AppendLine("=== Request ===");
-            text.AppendLine(FormatXml(trip.Item1.Request));
+            text.AppendLine(FormatXml(trip.Request));
             text.AppendLine("=== Response ===");
-            text.AppendLine(FormatXml(trip.Item1.Response));
-            if (trip.Item1.Error != null)
+            text.AppendLine(FormatXml(trip.Response));
+            if (trip.Error != null)
             {
                 text.AppendLine("=== Error ===");
-                text.AppendLine(trip.Item1.Error.ToString());
+                text.AppendLine(trip.Error.ToString());
             }
 
             txtDetail.Text = text.ToString().Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
@@ -143,7 +144,11 @@ namespace FISCA.Internal
             string text = Encoding.UTF8.GetString(data);
             try
             {
-                return XElement.Parse(text).ToString();
+                // A Basic security token carries the password: it is not shown.
+                XElement envelope = XElement.Parse(text);
+                foreach (XElement password in envelope.Descendants("Password"))
+                    password.Value = "****";
+                return envelope.ToString();
             }
             catch (Exception)
             {
