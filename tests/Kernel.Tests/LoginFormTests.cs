@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Windows.Forms;
 using FISCA.Authentication;
 using FISCA.DSAClient;
@@ -22,14 +20,7 @@ namespace Kernel.Tests
 
         public LoginFormTests()
         {
-            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(DSAServer.Server).Assembly.Location), "DSAServer.xml"), DataFile, true);
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
-            Server = new DSAServer.Server(port, DataFile, Path.GetTempPath());
-            Server.Start();
+            Server = StandIn.Start(DataFile, Path.GetTempPath());
         }
 
         public void Dispose()

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -29,13 +27,7 @@ namespace Kernel.Tests
         public UpdateTests()
         {
             Directory.CreateDirectory(Path.Combine(Root, "www"));
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "DSAServer.xml"), Path.Combine(Root, "data.xml"));
-            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            Server = new DSAServer.Server(port, Path.Combine(Root, "data.xml"), Path.Combine(Root, "www"));
-            Server.Start();
+            Server = StandIn.Start(Path.Combine(Root, "data.xml"), Path.Combine(Root, "www"));
 
             // ExecuteScript starts script.exe beside FISCA.Core.dll, which the runner may load from a shadow copy.
             string core = Path.GetDirectoryName(typeof(UpdateHelper).Assembly.Location);

@@ -25,12 +25,30 @@ namespace FISCA.Internal
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The same tool for another kind of definition file (UDSInstaller).
+        /// </summary>
+        protected UDTInstaller(string kind, string serviceName, string filter)
+            : this()
+        {
+            Kind = kind;
+            ServiceName = serviceName;
+            Filter = filter;
+            this.btnConfirm.Text = "安裝/更新 " + kind;
+            this.labelX1.Text = kind + " 定義檔";
+            this.Text = kind + " 安裝工具";
+        }
+
+        private string Kind = "UDT";
+        private string ServiceName = "UDTService.DDL.SetTables";
+        private string Filter = "UDT 定議 (*.tsml)|*.tsml";
+
         private void btnBrowser_Click(object sender, EventArgs e)
         {
             OpenFileDialog dialog = new OpenFileDialog();
             dialog.Multiselect = false;
-            // Only one .tsml file can be picked at a time.
-            dialog.Filter = "UDT 定議 (*.tsml)|*.tsml";
+            // Only one file (.tsml for UDT) can be picked at a time.
+            dialog.Filter = Filter;
             if (dialog.ShowDialog() == DialogResult.OK)
                 this.txtFilePath.Text = dialog.FileName;
         }
@@ -47,8 +65,8 @@ namespace FISCA.Internal
                 // element is sent again as a string.
                 XElement root = XElement.Load(txtFilePath.Text);
 
-                connection.SendRequest("UDTService.DDL.SetTables", new DSAClient.Envelope(new DSAClient.XmlStringHolder(root.ToString())));
-                MessageBox.Show("安裝/更新 UDT 完成。");
+                connection.SendRequest(ServiceName, new DSAClient.Envelope(new DSAClient.XmlStringHolder(root.ToString())));
+                MessageBox.Show("安裝/更新 " + Kind + " 完成。");
             }
             catch (Exception ex)
             {
