@@ -88,7 +88,7 @@ namespace FISCA
                 }
 
                 /*紀錄當下的通知物件。*/
-                Current = new NotifyItem()
+                NotifyItem item = new NotifyItem()
                 {
                     Title = title,
                     Description = description,
@@ -97,13 +97,15 @@ namespace FISCA
                     State = state
                 };
 
-                //Attach references
-                NotifyIcon.BalloonTipTitle = Current.Title;
-                NotifyIcon.BalloonTipText = Current.Description;
-                NotifyIcon.ShowBalloonTip(timeout);
-
                 // Every notification is added to the history, whether or not its balloon is seen.
-                NotifyList.Add(Current);
+                NotifyList.Add(item);
+
+                //Attach references
+                NotifyIcon.BalloonTipTitle = item.Title;
+                NotifyIcon.BalloonTipText = item.Description;
+                NotifyIcon.ShowBalloonTip(timeout);
+                // Set once shown: under Mono the call closes the balloon before it, whose handler clears Current.
+                Current = item;
             }
         }
 
@@ -126,6 +128,11 @@ namespace FISCA
 
         private static void NotifyIcon_BalloonTipClicked(object sender, EventArgs e)
         {
+            /*執行當下通知的回應動作。*/
+            if ((Current != null) && (Current.ResponseAction != null))
+            {
+                Current.ResponseAction(Current);
+            }
         }
     }
 }

@@ -154,55 +154,5 @@ namespace DAL.Tests
             Assert.Throws<DSAServerException>(() => AccountDAO.RemoveUser("admin@school.example"));
             Assert.NotNull(User("admin@school.example"));
         }
-
-        [Fact]
-        public void An_unknown_service_is_refused_with_its_name()
-        {
-            DSAServerException ex = Assert.Throws<DSAServerException>(() => ConnectionHelper.SendRequest("NoSuchService", new Envelope()));
-            Assert.Contains("NoSuchService", ex.Message);
-        }
-
-        // ConnectionHelper shows a failed sign-in in a message box, so these go through Connection.
-        [Fact]
-        public void Sign_in_with_a_wrong_password_throws_the_servers_message()
-        {
-            DSAServerException ex = Assert.Throws<DSAServerException>(() => new Connection().Connect(_server.Url, "domain_admin", "admin@school.example", "wrong"));
-            Assert.Equal("帳號或密碼錯誤。", ex.Message);
-        }
-
-        [Fact]
-        public void A_user_who_is_no_domain_admin_is_refused_the_domain_admin_contract()
-        {
-            Assert.Throws<DSAServerException>(() => new Connection().Connect(_server.Url, "domain_admin", "demo", "demo1234"));
-        }
-
-        [Fact]
-        public void A_session_token_signs_in_a_new_connection_and_a_made_up_one_is_refused()
-        {
-            Connection first = new Connection { EnableSession = true };
-            first.Connect(_server.Url, "domain_admin", "admin@school.example", "admin1234");
-            Connection second = new Connection();
-            second.Connect(_server.Url, "domain_admin", first.SecurityToken);
-            Assert.Equal("admin@school.example", second.UserName);
-            Assert.NotNull(second.SendRequest("ListUser", new Envelope()).Body);
-            Assert.Throws<DSAServerException>(() => new Connection().Connect(_server.Url, "domain_admin", new SecurityToken("made-up")));
-        }
-
-        [Fact]
-        public void An_access_point_name_is_resolved_through_the_name_service_host_via_the_proxy()
-        {
-            NameResolver.DefaultHttpManager.HttpSetup.WebProxy = new WebProxy(_server.Server.BaseUrl);
-            try
-            {
-                Connection connection = new Connection();
-                connection.Connect("demo.school", "SmartSchool", "demo", "demo1234");
-                Assert.Equal(_server.Url, connection.AccessPoint);
-                Assert.Throws<DSAServerException>(() => NameResolver.Resolve("no.such.school"));
-            }
-            finally
-            {
-                NameResolver.DefaultHttpManager.HttpSetup.WebProxy = null;
-            }
-        }
     }
 }

@@ -76,6 +76,18 @@ namespace Kernel.Tests
         }
 
         [Fact]
+        public void EveryNotificationIsKeptInTheHistory()
+        {
+            RTContext.SetUIThread();
+            NotifyService.Notify("j8.first", "", null);
+            NotifyService.Notify("j8.second", "", null);
+            NotifyService.Cleanup();
+
+            // Under Mono the second balloon closes the first inside ShowBalloonTip.
+            Assert.Equal(new[] { "j8.first", "j8.second" }, NotifyService.NotifyList.Select(item => item == null ? null : item.Title));
+        }
+
+        [Fact]
         public void ErrorBoxShowsTheMessageAndTheExceptionReport()
         {
             string message = null, detail = null;

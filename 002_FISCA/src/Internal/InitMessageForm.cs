@@ -30,8 +30,11 @@ namespace FISCA.Internal
 
             lblStep.Text = description;
             lblMessage.Text = string.Empty;
-            // Startup tasks run on the UI thread and keep it busy, so paint now.
+            // Startup tasks run on the UI thread and keep it busy, so paint now. Under Mono the
+            // form's Refresh() leaves its labels out, so each label paints itself too.
             Refresh();
+            lblStep.Refresh();
+            lblMessage.Refresh();
         }
 
         /// <summary>
