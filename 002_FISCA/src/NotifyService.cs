@@ -87,7 +87,6 @@ namespace FISCA
                     Application.ThreadExit += new EventHandler(Application_ThreadExit);
                 }
 
-                /*紀錄當下的通知物件。*/
                 NotifyItem item = new NotifyItem()
                 {
                     Title = title,
@@ -104,7 +103,8 @@ namespace FISCA
                 NotifyIcon.BalloonTipTitle = item.Title;
                 NotifyIcon.BalloonTipText = item.Description;
                 NotifyIcon.ShowBalloonTip(timeout);
-                // Set once shown: under Mono the call closes the balloon before it, whose handler clears Current.
+                /*紀錄當下的通知物件。*/
+                // Only once shown: under Mono the call closes the balloon before it, whose handler clears Current.
                 Current = item;
             }
         }
