@@ -66,10 +66,13 @@ namespace FISCA.Observer
                 }
 
                 _LogWriter.Flush();
-                _LogWriter.Close();
             }
             catch
             {
+            }
+            finally
+            {
+                _LogWriter.Close();
             }
         }
     }

@@ -88,6 +88,16 @@ namespace Kernel.Tests
         }
 
         [Fact]
+        public void ObserverReportKeepsLoggingAfterARowThatFails()
+        {
+            FISCA.Observer.ObserverReport.Log(null, "lost");
+            FISCA.Observer.ObserverReport.Log("j8.open", "a,\"b\"");
+
+            string file = Directory.GetFiles(Path.Combine(Application.StartupPath, "Observer"), "Observer.*.csv").OrderBy(File.GetLastWriteTimeUtc).Last();
+            Assert.Contains("\"j8.open\",\"a,\"\"b\"\"\",\"\",\"\",\"\"", File.ReadAllText(file));
+        }
+
+        [Fact]
         public void ErrorBoxShowsTheMessageAndTheExceptionReport()
         {
             string message = null, detail = null;
