@@ -1,3 +1,4 @@
+using System.Security;
 using System.Text;
 using System.Collections.Generic;
 using FISCA.DSAClient;
@@ -19,15 +20,15 @@ namespace GreeningManagementTools.DAL
         /// <param name="fieldValue">該類別修改值</param>
         public static void UpdateAccountInfo(string userName, string fieldName, string fieldValue)
         {
-            // fieldName becomes the element name and fieldValue and userName are inserted
-            // unescaped, so a value holding '<' or '&' makes the request malformed XML.
+            // fieldName becomes the element name; fieldValue and userName are escaped, so a value
+            // holding '<' or '&' stays text.
             StringBuilder req = new StringBuilder("<Request> ")
                 .Append("<User> ")
                 .Append("<Field>")
-                .Append(string.Format("<{0}>{1}</{0}>", fieldName, fieldValue))
+                .Append(string.Format("<{0}>{1}</{0}>", fieldName, SecurityElement.Escape(fieldValue)))
                 .Append("</Field>")
                 .Append("<Condition>")
-                .Append(string.Format("<UserName>{0}</UserName>", userName))
+                .Append(string.Format("<UserName>{0}</UserName>", SecurityElement.Escape(userName)))
                 .Append("</Condition>")
                 .Append("</User>")
                 .Append("</Request>");
@@ -71,7 +72,7 @@ namespace GreeningManagementTools.DAL
         {
             // The request carries only the user name; AssignAdmin and RemoveAdmin share this shape
             // and differ only in the service name.
-            string req = string.Format("<Request><UserName>{0}</UserName></Request>", userName);
+            string req = string.Format("<Request><UserName>{0}</UserName></Request>", SecurityElement.Escape(userName));
 
             string service = "AssignAdmin";
             XmlHelper xml = new XmlHelper(req);
@@ -85,7 +86,7 @@ namespace GreeningManagementTools.DAL
         /// <param name="userName">帳號名稱</param>
         public static void RemoveAdmin(string userName)
         {
-            string req = string.Format("<Request><UserName>{0}</UserName></Request>", userName);
+            string req = string.Format("<Request><UserName>{0}</UserName></Request>", SecurityElement.Escape(userName));
 
             string service = "RemoveAdmin";
             XmlHelper xml = new XmlHelper(req);
@@ -140,7 +141,7 @@ namespace GreeningManagementTools.DAL
             // that element.
             StringBuilder req = new StringBuilder("<Request>")
                 .Append("<Condition>")
-                .Append(string.Format("<UserName>{0}</UserName>", userName))
+                .Append(string.Format("<UserName>{0}</UserName>", SecurityElement.Escape(userName)))
                 .Append("</Condition>")
                 .Append("</Request>");
 

@@ -9,7 +9,8 @@ namespace GreeningManagementTools.DAL
     {
         public static string ap_url = "http://service.example/service/shared";
         public static string uid = "admin@school.example";
-        public static string pwd = "<PASSWORD>";
+        // No password is built in: the program that uses the DAL sets pwd (and uid) before it signs in.
+        public static string pwd = "";
 
         public static string DomainName = "";
 

@@ -1,3 +1,4 @@
+using System.Security;
 using System.Text;
 using System.Collections.Generic;
 using FISCA.DSAClient;
@@ -52,11 +53,11 @@ namespace GreeningManagementTools.DAL
             // already shown.
             if (cn == null) return;
             // Element order follows the GetMyDomainInfo response layout; the domain name, caption
-            // and account type are inserted without escaping.
+            // and account type are escaped.
             StringBuilder req = new StringBuilder("<Request><DomainInfo>");
-            req.Append(string.Format("<DomainName>{0}</DomainName>", domainName));
-            req.Append(string.Format("<Caption>{0}</Caption>", caption));
-            req.Append(string.Format("<DefaultAccountType>{0}</DefaultAccountType>", accountType));
+            req.Append(string.Format("<DomainName>{0}</DomainName>", SecurityElement.Escape(domainName)));
+            req.Append(string.Format("<Caption>{0}</Caption>", SecurityElement.Escape(caption)));
+            req.Append(string.Format("<DefaultAccountType>{0}</DefaultAccountType>", SecurityElement.Escape(accountType)));
             // Logo and login args go in CDATA, so they may hold markup, but a value containing
             // "]]>" would end the section early.
             req.Append(string.Format("<Logo><![CDATA[{0}]]></Logo>", logo));

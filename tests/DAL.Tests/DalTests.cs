@@ -90,6 +90,8 @@ namespace DAL.Tests
             AccountDAO.UpdateUsers("<Request><User><Field><Password>new1234</Password></Field><Condition><UserName>t_upd</UserName></Condition></User></Request>");
             Assert.Equal("乙", Field("t_upd", "DisplayName"));
             Assert.Equal("new1234", Field("t_upd", "Password"));
+            AccountDAO.UpdateAccountInfo("t_upd", "Password", "a&b<c");
+            Assert.Equal("a&b<c", Field("t_upd", "Password"));
         }
 
         [Fact]
