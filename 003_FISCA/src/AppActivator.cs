@@ -46,10 +46,16 @@ namespace FISCA
 			domain.AssemblyLoad += detectBinding;
 			domain.AssemblyResolve += resolverBinding;
 
-			object app = this.CreateAppObject();
-
-			domain.AssemblyResolve -= resolverBinding;
-			domain.AssemblyLoad -= detectBinding;
+			object app;
+			try
+			{
+				app = this.CreateAppObject();
+			}
+			finally
+			{
+				domain.AssemblyResolve -= resolverBinding;
+				domain.AssemblyLoad -= detectBinding;
+			}
 			return app;
 		}
 
@@ -128,8 +134,14 @@ namespace FISCA
 			files.AddRange(Directory.EnumerateFiles(basefolder, "*.exe"));
 
 			foreach (string f in files)
-				foreach (Type t in Assembly.LoadFrom(f).GetExportedTypes())
+			{
+				// A file that is no managed library (e.g. a native DLL) is skipped.
+				Assembly asm;
+				try { asm = Assembly.LoadFrom(f); }
+				catch (BadImageFormatException) { continue; }
+				foreach (Type t in asm.GetExportedTypes())
 					if (t.IsSubclassOf(typeof(FApplication))) return t;
+			}
 			return null;
         }
 	}

@@ -39,7 +39,7 @@ namespace FISCA
 			Detect();
 		}
 
-		public bool HasConflict { get { return DuplicateLoadAssemblies.Count > 0; } }
+		public bool HasConflict { get { return DuplicateLoadAssemblies != null && DuplicateLoadAssemblies.Count > 0; } }
 
 		public string GetConflictMessage()
 		{

@@ -63,8 +63,11 @@ namespace FISCA
 		private Assembly IfEqualAssemblyToLoad(AssemblyName findTarget, string source)
 		{
 			// Reads the file's identity without loading it. Only a file whose name matches is
-			// loaded.
-			if (IsSameName(AssemblyName.GetAssemblyName(source), findTarget))
+			// loaded; a file that is no managed library is skipped.
+			AssemblyName name;
+			try { name = AssemblyName.GetAssemblyName(source); }
+			catch (BadImageFormatException) { return null; }
+			if (IsSameName(name, findTarget))
 				return Assembly.LoadFrom(source);
 			return null;
 		}
@@ -79,6 +82,8 @@ namespace FISCA
 			{
 				byte[] k1 = asm1.GetPublicKeyToken();
 				byte[] k2 = asm2.GetPublicKeyToken();
+				// A name given without a token (a simple name) matches by name alone.
+				if (k1 == null || k2 == null) return true;
 				if (k1.Length == k2.Length)
 				{
 					for (int i = 0; i < k1.Length; i++)

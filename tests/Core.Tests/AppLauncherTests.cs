@@ -55,6 +55,33 @@ public class Plain { }
             Assert.Equal(report, ex.Message);
         }
 
+        // A non-managed file named .dll beside the app, whose library moves to .exe: .dll files are read first.
+        static string NonManagedBeside(string folder, string name)
+        {
+            File.Move(Path.Combine(folder, name + ".dll"), Path.Combine(folder, name + ".exe"));
+            File.WriteAllText(Path.Combine(folder, "native.dll"), "not a managed library");
+            return folder;
+        }
+
+        [Fact]
+        public void Run_ScanSkipsANonManagedFile()
+        {
+            Exception ex = Record.Exception(() => AppLauncher.Run(NonManagedBeside(AppFolder(null), "Apps")));
+            Assert.Equal("AppA True True True NoSuchLib", ex.Message);
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData(", Version=0.0.0.0, Culture=neutral, PublicKeyToken=null")]
+        public void Resolver_FindsALibraryByNameInItsFolderThenLoaded(string rest)
+        {
+            string name = "Lib" + Guid.NewGuid().ToString("N");
+            string folder = NonManagedBeside(Compile(Path.Combine(Path.GetTempPath(), "coretests-" + name), name, "public class L { }"), name);
+            var resolver = new AssemblyResolver(new[] { folder });
+            Assert.Equal(name, resolver.Resolve(name + rest).GetName().Name);
+            Assert.Equal(name, resolver.Resolve(name + rest).GetName().Name);
+        }
+
         [Theory]
         [InlineData("Nope", "找不到 EntryPoint")]
         [InlineData("Plain", "找不到繼承自")]
