@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Linq;
 using FISCA.Deployment;
 using Xunit;
@@ -58,6 +61,21 @@ namespace Core.Tests
         {
             var app = new AppManifest { Identity = new StrongNameIdentity("Demo", PublicKey(NewKey()).PublicKeyToken) };
             Assert.False(app.Sign(Key).Verify());
+        }
+
+        [Fact]
+        public void UnsignedManifests_FailVerify()
+        {
+            Assert.False(new AppManifest { PublicKey = PublicKey(Key) }.Verify());
+            Assert.False(Release(File1("", "a.dll", "aaa")).Verify(PublicKey(Key)));
+        }
+
+        [Fact]
+        public void AppManifest_RelativeMirror_DetectionCompletes()
+        {
+            var app = new AppManifest();
+            app.Parse("<App><Mirrors><Mirror>mirror/app.xml</Mirror></Mirrors></App>");
+            Assert.True(Task.Run(() => app.MediaMirrors.WaitDetectComplete()).Wait(10000));
         }
 
         [Fact]
@@ -176,6 +194,23 @@ namespace Core.Tests
                 var ex = Assert.Throws<UpdateException>(() => new UpdateHelper(server.Url + "/u/app.xml", VersionOption.Stable, folder).Update(script));
                 Assert.IsType<InvalidDataException>(ex.Errors.Single());
                 Assert.Empty(script.Xml.Elements());
+            }
+        }
+
+        [Fact]
+        public void UpdateHelper_UpdateOnItsOwnThread_RaisesHandlersThere()
+        {
+            string folder = InstalledFolder();
+            using (var server = UpdateServer("ccc"))
+            {
+                var helper = new UpdateHelper(server.Url + "/u/app.xml", VersionOption.Stable, folder);
+                var seen = new List<string>();
+                // A slow handler leaves the other file time to start elsewhere.
+                helper.ProgressMessage += (s, e) => { seen.Add(e.Message); Thread.Sleep(200); };
+                helper.DownloadProgressChanged += (s, e) => seen.Add(e.ProgressPercentage + "%");
+                helper.Update();
+                Assert.Equal(2, seen.Count(m => m.StartsWith("開始下載檔案")));
+                Assert.Contains("100%", seen);
             }
         }
 

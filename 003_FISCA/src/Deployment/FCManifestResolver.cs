@@ -15,6 +15,7 @@ namespace FISCA.Deployment
 
         public override void Resolve()
         {
+            this.Success = false;
             this.DownloadUrlBase = ManifestResolver.TrimParametsers(AppUrl);
 
             string moduleUrl = this.DownloadUrlBase + "/module.xml";

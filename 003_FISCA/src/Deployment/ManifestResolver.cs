@@ -49,6 +49,7 @@ namespace FISCA.Deployment
             if (string.IsNullOrWhiteSpace(AppUrl))
                 throw new ArgumentException("AppUrl 必須指定合法的 Url。", "AppUrl");
             
+            this.Success = false;
             // The app manifest has to be loaded first. The release step needs its ResolvedAppUrl,
             // mirrors, public key and release digest.
             this.AppManifest = LoadAppManifest();

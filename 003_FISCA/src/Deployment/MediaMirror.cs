@@ -54,10 +54,10 @@ namespace FISCA.Deployment
 
             //向鏡像來源進行 Ping，取得延遲時間。
             Ping ping = new Ping();
-            Uri url = new Uri(this.UrlString);
 
             try
             {
+                Uri url = new Uri(this.UrlString);
                 PingReply reply = ping.Send(url.Host);
                 if (reply.Status == IPStatus.Success)
                 {
@@ -66,6 +66,10 @@ namespace FISCA.Deployment
             }
             catch
             {
+            }
+            finally
+            {
+                ping.Dispose();
             }
         }
 

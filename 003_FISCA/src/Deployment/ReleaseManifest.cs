@@ -106,7 +106,7 @@ namespace FISCA.Deployment
                 XElement xml = mfstClone.ToXml();
 
                 //驗證簽章資料。
-                if (!XmlSignUtil.CheckSignature(rsa, sign.ToString(), xml.ToString()))
+                if (sign == null || !XmlSignUtil.CheckSignature(rsa, sign.ToString(), xml.ToString()))
                     return false;
             }
 

@@ -366,8 +366,9 @@ namespace FISCA.Deployment
         #endregion
 
         /// <summary>
-        /// Downloads every task that has the Download flag in parallel, using the helper's shared
-        /// HttpClient. It adds up the bytes received per URL to report overall progress.
+        /// Downloads every task that has the Download flag in parallel (one by one when run on the
+        /// helper's own thread), using the helper's shared HttpClient. It adds up the bytes
+        /// received per URL to report overall progress.
         /// </summary>
         private class DownloadAction
         {
@@ -396,38 +397,48 @@ namespace FISCA.Deployment
                 // Handlers are attached only for this run and removed afterwards, so the shared
                 // client does not keep reporting into a finished action.
                 RegistryEvents();
-                // Removes the trailing file name. For example, ".../stable/release.xml" becomes
-                // ".../stable", and each file URL is then built as base + "/" + UrnFullName.
-                Regex pattern = new Regex(@"[/\\]\w+\.xml$", RegexOptions.Singleline);
-                string basePath = pattern.Replace(Updater.Resolver.DownloadUrlBase, string.Empty);
-                Updater.OnDownloadStarted();
-
-                // Each task writes only its own Data and Error, so the parallel loop needs no lock
-                // for them.
-                Parallel.ForEach(Tasks, (each) =>
+                try
                 {
-                    string url = string.Format("{0}/{1}", basePath, each.File.UrnFullName);
-                    each.Data = Http.Get(url);
+                    // Removes the trailing file name. For example, ".../stable/release.xml" becomes
+                    // ".../stable", and each file URL is then built as base + "/" + UrnFullName.
+                    Regex pattern = new Regex(@"[/\\]\w+\.xml$", RegexOptions.Singleline);
+                    string basePath = pattern.Replace(Updater.Resolver.DownloadUrlBase, string.Empty);
+                    Updater.OnDownloadStarted();
 
-                    // The SHA-1 digest of the bytes, in Base64, must equal the manifest Digest. A
-                    // mismatch is stored as the task error, and Update then throws.
-                    if (Updater.Resolver.VerifySignature)
+                    // Each task writes only its own Data and Error, so the parallel loop needs no lock
+                    // for them.
+                    Action<FileTask> download = (each) =>
                     {
-                        using (SHA1Managed hash = new SHA1Managed())
+                        string url = string.Format("{0}/{1}", basePath, each.File.UrnFullName);
+                        each.Data = Http.Get(url);
+
+                        // The SHA-1 digest of the bytes, in Base64, must equal the manifest Digest. A
+                        // mismatch is stored as the task error, and Update then throws.
+                        if (Updater.Resolver.VerifySignature)
                         {
-                            string resultHashSignature = Convert.ToBase64String(hash.ComputeHash(each.Data));
-                            if (resultHashSignature != each.File.Digest)
+                            using (SHA1Managed hash = new SHA1Managed())
                             {
-                                string msg = string.Format("檔案摘要不正確。\n正確：「{0}」\n實際：「{1}」\n檔案：{2}", each.File.Digest, resultHashSignature, url);
-                                each.Error = new InvalidDataException(msg);
+                                string resultHashSignature = Convert.ToBase64String(hash.ComputeHash(each.Data));
+                                if (resultHashSignature != each.File.Digest)
+                                {
+                                    string msg = string.Format("檔案摘要不正確。\n正確：「{0}」\n實際：「{1}」\n檔案：{2}", each.File.Digest, resultHashSignature, url);
+                                    each.Error = new InvalidDataException(msg);
+                                }
                             }
                         }
-                    }
 
-                });
+                    };
+                    // On the helper's own thread, parallel workers would wait in Dispatcher.Invoke for
+                    // this very thread; there the files are fetched one by one and handlers run directly.
+                    if (Updater.CheckAccess()) Tasks.ForEach(download);
+                    else Parallel.ForEach(Tasks, download);
 
-                Updater.OnDownloadCompleted();
-                UnregistryEvents();
+                    Updater.OnDownloadCompleted();
+                }
+                finally
+                {
+                    UnregistryEvents();
+                }
             }
 
             private void UnregistryEvents()
