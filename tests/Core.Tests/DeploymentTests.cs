@@ -215,6 +215,20 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void UpdateHelper_OnlyEmptyFilesToFetch_Updates()
+        {
+            using (var server = new TestServer())
+            {
+                ReleaseManifest release = Release(File1("", "empty.txt", ""));
+                server.Put("/u/app.xml", new AppManifest { StableReleaseDigest = release.GetDigestValue() }.ToXml().ToString());
+                server.Put("/u/stable/release.xml", release.ToXml().ToString());
+                server.Put("/u/stable/empty.txt", "");
+                PaddingScript script = new UpdateHelper(server.Url + "/u/app.xml", VersionOption.Stable, Temp()).Update();
+                Assert.Equal("Add", script.Xml.Elements().First().Name.LocalName);
+            }
+        }
+
+        [Fact]
         public void UpdateHelper_NoChanges_CheckUpdateFalse()
         {
             string folder = Temp();

@@ -510,8 +510,8 @@ namespace FISCA.Deployment
             {
                 // The value is widened to long before multiplying, because curSize * 100 would
                 // overflow int once more than about 21 MB has arrived. For example, 250 of 1000
-                // bytes gives 25.
-                return (int)((((long)curSize) * 100) / TotalProgress);
+                // bytes gives 25. When only empty files are fetched (a total of 0), it is 100.
+                return TotalProgress == 0 ? 100 : (int)((((long)curSize) * 100) / TotalProgress);
             }
 
             private int GetCurrentProgressValue()
