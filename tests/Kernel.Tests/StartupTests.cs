@@ -30,6 +30,13 @@ namespace Kernel.Tests
 
         [MainMethod("LoopB"), Dependency("LoopA")]
         public static void LoopB() { Started.Add("LoopB"); }
+
+        [MainMethod("Chain1"), Dependency("Chain2")] public static void Chain1() { Started.Add("Chain1"); }
+        [MainMethod("Chain2"), Dependency("Chain3")] public static void Chain2() { Started.Add("Chain2"); }
+        [MainMethod("Chain3"), Dependency("Chain4")] public static void Chain3() { Started.Add("Chain3"); }
+        [MainMethod("Chain4"), Dependency("Chain5")] public static void Chain4() { Started.Add("Chain4"); }
+        [MainMethod("Chain5"), Dependency("Chain6")] public static void Chain5() { Started.Add("Chain5"); }
+        [MainMethod("Chain6")] public static void Chain6() { Started.Add("Chain6"); }
     }
 
     /// <summary>J6: module loading, entry points started by priority and dependency.</summary>
@@ -57,6 +64,17 @@ namespace Kernel.Tests
             new FISCA.Tasks.InitModules().Execute();
 
             Assert.Equal(new[] { "First", "App", "Zeta", "Alpha", "Plain" }, StartupEntries.Started);
+        }
+
+        [Fact]
+        public void ManyDependencyVisitsWithoutACycleStart()
+        {
+            // 17 visits in all (the chain is walked again from each of its points), no chain deeper than 6.
+            LoadModuleWith("Alpha", "Zeta", "Chain1", "Chain2", "Chain3", "Chain4", "Chain5", "Chain6");
+
+            new FISCA.Tasks.InitModules().Execute();
+
+            Assert.Equal(new[] { "Zeta", "Alpha", "Chain6", "Chain5", "Chain4", "Chain3", "Chain2", "Chain1" }, StartupEntries.Started);
         }
 
         [Fact]

@@ -157,8 +157,8 @@ namespace FISCA.Tasks
 		/// <param name="recursive">遞迴計數器</param>
 		private void InvokeStartupPoints(IEnumerable<StartupPoint> startups, Dictionary<string, StartupPoint> dependencyMap, ref int recursive)
 		{
-			// The counter is only ever incremented, so the limit of 16 applies to the top call and
-			// every dependency call combined.
+			// The counter is the depth of the current dependency chain: it goes back down when a
+			// call returns, so only a chain deeper than 16, as a circular reference makes, throws.
 			recursive++;
 
 			if (recursive > 16)
@@ -192,6 +192,8 @@ namespace FISCA.Tasks
 				ApplicationStarter.SetInitMessage(each.ToString());
 				each.Start();
 			}
+
+			recursive--;
 		}
 
 		private void RegisterCoreFunction()
