@@ -1,4 +1,7 @@
+using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
@@ -41,6 +44,41 @@ namespace Kernel.Tests
 
             // MotherForm keeps its window in "MotherForm"; the closing handler wrote it to the file.
             Assert.Contains("MotherForm", SavedPreferences("j7.window").Value);
+        }
+
+        [Fact]
+        public void MainActionNamingAMissingMethodTellsTheUser()
+        {
+            string action = Path.Combine(RTContext.OptionsPath, "main.action");
+            File.WriteAllText(action, typeof(MainWindowTests).Assembly.GetName().Name + ", " + typeof(MainWindowTests).FullName + ", Missing");
+            var resolver = RTContext.AssemblyResolver;
+            RTContext.AssemblyResolver = new AssemblyResolver(new List<Module>());
+            var shown = new List<string>();
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != MotherForm.Form).ToList())
+                {
+                    // Mono's message box draws its text itself, keeping it in a field.
+                    shown.AddRange(box.GetType().GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                        .Select(f => f.GetValue(box)).OfType<string>().Where(text => text.StartsWith("找不到")));
+                    box.Close();
+                }
+            };
+            timer.Start();
+            try
+            {
+                new FISCA.Tasks.StartMainWindow(new AppInfo(null, SystemIcons.Application, null), new FiscaAppContext()).Execute();
+            }
+            finally
+            {
+                timer.Stop();
+                File.Delete(action);
+                RTContext.AssemblyResolver = resolver;
+            }
+
+            // Shown on the calling thread before Application.Exit, not lost with the worker thread.
+            Assert.Equal(new[] { "找不到方法：Missing" }, shown);
         }
 
         [Fact]

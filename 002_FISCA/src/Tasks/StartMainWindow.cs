@@ -39,11 +39,16 @@ namespace FISCA.Tasks
 			if (System.IO.File.Exists(actionfile))
 			{
 				// STA is the apartment Windows Forms requires. Join blocks until the custom method
-				// returns, so Application.Exit runs only after it ends.
-				System.Threading.Thread th = new Thread(StartCustomSystem);
+				// returns, so Application.Exit runs only after it ends. A failure there is kept and
+				// shown here, before the exit.
+				Exception error = null;
+				System.Threading.Thread th = new Thread(file => { try { StartCustomSystem(file); } catch (Exception ex) { error = ex; } });
 				th.SetApartmentState(ApartmentState.STA);
 				th.Start(actionfile);
 				th.Join();
+
+				if (error != null)
+					MessageBox.Show((error.InnerException ?? error).Message, Application.ProductName);
 
 				Application.Exit();
 			}
