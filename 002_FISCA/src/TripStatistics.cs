@@ -77,7 +77,7 @@ namespace FISCA
                     int MAX_SAMPLE = 1000;
                     if (SummarySpeed.Count > MAX_SAMPLE)
                     {
-                        SummarySpeed.RemoveRange(MAX_SAMPLE - 1, SummarySpeed.Count - MAX_SAMPLE);
+                        SummarySpeed.RemoveRange(0, SummarySpeed.Count - MAX_SAMPLE);
                     }
                 }
             }

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using FISCA;
+using FISCA.DSAClient.HttpUtil;
 using Xunit;
 
 // The kernel keeps its state in statics (RTContext, MotherForm, DSAServices, Features), and the
@@ -73,6 +74,30 @@ namespace Kernel.Tests
             Assert.Equal("North", found["school"]);
             Assert.Equal("a b", found["Mode"]);
             Assert.Empty(new Module("http://update.example/app/app.xml").GetDeployParametsers());
+        }
+
+        /// <summary>Reports a finished trip of the given bytes in no measurable time, as HttpManager does.</summary>
+        private static void FinishTrip(HttpManager manager, long bytes)
+        {
+            var trip = new HttpTrip();
+            typeof(HttpTrip).GetProperty("Status").SetValue(trip, TripStatus.Finished);
+            typeof(HttpTrip).GetProperty("TotalBytesToSend").SetValue(trip, bytes);
+            var raise = (Delegate)typeof(HttpManager).GetField("TripCompleted", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(manager);
+            raise.DynamicInvoke(manager, new HttpTripEventArgs(trip));
+        }
+
+        [Fact]
+        public void TripStatisticsAverageTheLatestThousandTrips()
+        {
+            var manager = new HttpManager();
+            var statistics = new TripStatistics { Target = manager };
+            for (int i = 0; i < 1000; i++)
+                FinishTrip(manager, 1);
+            for (int i = 0; i < 1000; i++)
+                FinishTrip(manager, 2);
+
+            // 2 bytes in the 1 ms that a zero time counts as: 2000 bytes a second.
+            Assert.Equal(2000m, statistics.GetEvaluateValue());
         }
 
         [Fact]
