@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Windows.Forms;
 using FISCA.Authentication;
 using FISCA.DSAClient;
@@ -25,6 +27,7 @@ namespace Kernel.Tests
 
         public void Dispose()
         {
+            Connection.DefaultHttpManager.HttpSetup.WebProxy = null;
             Server.Stop();
             File.Delete(DataFile);
         }
@@ -79,6 +82,61 @@ namespace Kernel.Tests
             Assert.True(Form.Visible);
             Assert.NotEqual(DialogResult.OK, Form.DialogResult);
             Form.Close();
+        }
+
+        /// <summary>The access point names that QueryComplete reported, read from Result as LoginForm does.</summary>
+        private static List<string> Answers(DSAInfoService service)
+        {
+            var answers = new List<string>();
+            service.QueryComplete += delegate
+            {
+                answers.Add(service.Result == null ? null : (string)service.Result.Attribute("Name"));
+            };
+            return answers;
+        }
+
+        [Fact]
+        public void NameLookupAnswersOnlyTheLatestName()
+        {
+            Connection.DefaultHttpManager.HttpSetup.WebProxy = new WebProxy(Server.BaseUrl);
+            var service = new DSAInfoService();
+            List<string> answers = Answers(service);
+
+            // Typed on: the second name comes while the first is still being looked up.
+            service.Query("demo");
+            service.Query("demo.school");
+            StartTests.Pump(() => answers.Count > 0);
+            StartTests.Pump(() => false, 300);
+
+            Assert.Equal(new[] { "demo.school" }, answers);
+        }
+
+        [Fact]
+        public void NameLookupConnectsAgainAfterTheNameServerWasUnreachable()
+        {
+            var service = new DSAInfoService();
+            List<string> answers = Answers(service);
+            int trips = 0;
+            EventHandler<HttpTripEventArgs> count = (s, e) => trips++;
+            Connection.DefaultHttpManager.TripCompleted += count;
+            try
+            {
+                // The first connect cannot reach the name server: nothing listens on port 1.
+                Connection.DefaultHttpManager.HttpSetup.WebProxy = new WebProxy("http://127.0.0.1:1");
+                service.Query("demo.school");
+                StartTests.Pump(() => trips > 0);
+                StartTests.Pump(() => false, 300);
+            }
+            finally
+            {
+                Connection.DefaultHttpManager.TripCompleted -= count;
+            }
+
+            Connection.DefaultHttpManager.HttpSetup.WebProxy = new WebProxy(Server.BaseUrl);
+            service.Query("demo.school");
+            StartTests.Pump(() => answers.Count > 0);
+
+            Assert.Equal(new[] { "demo.school" }, answers);
         }
 
         [Fact]

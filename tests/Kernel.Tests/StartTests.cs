@@ -58,7 +58,7 @@ namespace Kernel.Tests
             Assert.All(threads, id => Assert.Equal(uiThread, id));
         }
 
-        private static void Pump(Func<bool> done, int milliseconds = 5000)
+        internal static void Pump(Func<bool> done, int milliseconds = 5000)
         {
             DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
             while (!done() && DateTime.Now < end)

@@ -37,11 +37,13 @@ namespace FISCA.Internal
             string name = e.Argument.ToString();
 
 
+            // Kept only once connected, so a failed first connect is tried again by the next query.
             if (DSNameServer == null)
             {
-                DSNameServer = new Connection();
-                DSNameServer.EnableSession = false;
-                DSNameServer.Connect("http://dsns.nameservice.example/dsns/dsns", "", "", "");
+                Connection server = new Connection();
+                server.EnableSession = false;
+                server.Connect("http://dsns.nameservice.example/dsns/dsns", "", "", "");
+                DSNameServer = server;
             }
 
 
@@ -56,13 +58,12 @@ namespace FISCA.Internal
         void Background_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // A query that arrived while busy is started here with the newest name. The result
-            // that just finished is still processed below.
+            // that just finished belongs to an older name and is dropped.
             if (Padding)
                 Background.RunWorkerAsync(DSName);
-
             // On error, Result is not set and QueryComplete is not raised, so Result stays null as
             // Query left it.
-            if (e.Error == null)
+            else if (e.Error == null)
             {
                 XmlHelper rsp = new XmlHelper(e.Result as IXmlable);
                 XmlElement app = rsp.GetElement("Application");

@@ -51,9 +51,11 @@ namespace FISCA.Internal
 
             if (DSNameServer == null)
             { 
-                DSNameServer = new Connection();
-                DSNameServer.EnableSession = false;
-                DSNameServer.Connect("http://dsns1.nameservice.example/dsns/dsns", "", "", "");
+                // Kept only once connected, so a failed first connect is tried again by the next query.
+                Connection server = new Connection();
+                server.EnableSession = false;
+                server.Connect("http://dsns1.nameservice.example/dsns/dsns", "", "", "");
+                DSNameServer = server;
             }
 
 
