@@ -62,16 +62,16 @@ namespace FISCA
             }
             else
             {
-                mod.IsDownloading = true;
                 UpdateRequest req = new UpdateRequest(mod.DownloadUrl, mod.InstallFolder, mod.VersionOption);
-                // The constructor already reset the request's waits, so this cannot pass before
-                // the worker signals, even though it is queued first.
+                // Started first, so a start that throws leaves no mark and no waiter behind. The
+                // waiter returns once the worker signals, even when that came before it was queued.
+                UpdateManager.UpdateAsync(req, forceUpdate);
+                mod.IsDownloading = true;
                 ThreadPool.QueueUserWorkItem(delegate (object arg)
                 {
                     req.WaitComplete();
                     mod.IsDownloading = false;
                 });
-                UpdateManager.UpdateAsync(req, forceUpdate);
                 result = req;
             }
             return result;
@@ -326,23 +326,28 @@ namespace FISCA
         }
 
         /// <summary>
-        /// Both maps change together, so every registered resolver has a helper and a request.
-        /// Dictionary.Add throws if the same helper is added twice.
+        /// Both maps change together under the lock the readers take on Requests, so every
+        /// registered resolver has a helper and a request. Dictionary.Add throws if the same
+        /// helper is added twice.
         /// </summary>
-        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void EnqueueRequest(UpdateRequest req)
         {
             UpdateHelper helper = req.Updater;
-            UpdateManager.Requests.Add(helper, req);
-            UpdateManager.Clients.Add(helper.Resolver, helper);
+            lock (UpdateManager.Requests)
+            {
+                UpdateManager.Requests.Add(helper, req);
+                UpdateManager.Clients.Add(helper.Resolver, helper);
+            }
         }
 
-        [MethodImpl(MethodImplOptions.Synchronized)]
         private static void DequeueRequest(UpdateRequest req)
         {
             UpdateHelper helper = req.Updater;
-            UpdateManager.Requests.Remove(helper);
-            UpdateManager.Clients.Remove(helper.Resolver);
+            lock (UpdateManager.Requests)
+            {
+                UpdateManager.Requests.Remove(helper);
+                UpdateManager.Clients.Remove(helper.Resolver);
+            }
         }
     }
 
