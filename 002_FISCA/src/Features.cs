@@ -263,7 +263,7 @@ namespace FISCA
                 if (!invalidFeatureHandler.IsVirtual)
                     throw new FeatureException(string.Format("此功能代碼已經被佔用({0})。", feature.Code), feature.Code);
                 else
-                    FeatureMap[feature.Code] = new FeatureHandler(feature, false) { Origin = invalidFeatureHandler, RegisterInfo = registerInfo };
+                    FeatureMap[feature.Code] = new FeatureHandler(feature, isVirtual) { Origin = invalidFeatureHandler, RegisterInfo = registerInfo };
             }
             else
                 FeatureMap.Add(feature.Code, new FeatureHandler(feature, isVirtual) { RegisterInfo = registerInfo });

@@ -95,14 +95,17 @@ namespace FISCA
 
         private static void ListModules()
         {
-            _modules = new Dictionary<string, XElement>();
+            // Kept only once the whole list is read, so a failed listing is tried again next time.
+            Dictionary<string, XElement> list = new Dictionary<string, XElement>();
 
             DSXmlHelper helper = new DSXmlHelper("Request");
             IResponse ret = DSAServices.AdminConnection.SendRequest("UDMService.ListModules", helper);
 
             XElement modules = XElement.Parse(ret.GetRawXml());
             foreach (XElement module in modules.Elements())
-                Modules.Add(module.Element("Name").Value, module);
+                list.Add(module.Element("Name").Value, module);
+
+            _modules = list;
         }
 
         private static void Registry(string url)

@@ -14,10 +14,11 @@ namespace FISCA
     {
         /// <summary>
         /// Hands out consecutive startup orders starting at zero: the first routine to finish gets
-        /// 0, the next 1, and so on.
+        /// 0, the next 1, and so on. Static, so it locks the type and guards the one static counter
+        /// for every point.
         /// </summary>
         [MethodImpl(MethodImplOptions.Synchronized)]
-        private int GetStartupCountNext()
+        private static int GetStartupCountNext()
         {
             int value = StartupCount;
             StartupCount = value + 1;
@@ -141,7 +142,7 @@ namespace FISCA
                 this.StartupElapsed = sw.Elapsed;
                 this.Error = null;
                 // Only a run that returns normally gets a startup order and an elapsed time.
-                this.StartupOrder = this.GetStartupCountNext();
+                this.StartupOrder = GetStartupCountNext();
             }
             catch (Exception ex)
             {

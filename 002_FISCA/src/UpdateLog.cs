@@ -68,8 +68,9 @@ namespace FISCA
             }
 
             this.Messages = new StringBuilder(logData.ElementText("Messages"));
-            // The error is kept as the XML produced by ErrorReport.Generate.
-            this.Error = logData.Element("Error");
+            // The error is kept as the XML produced by ErrorReport.Generate, inside the Error
+            // element that OutputLog wraps it in.
+            this.Error = logData.Element("Error")?.FirstNode as XElement;
         }
 
         /// <summary>
