@@ -2,7 +2,6 @@ using FISCA.Deployment;
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Xml.Linq;
 
