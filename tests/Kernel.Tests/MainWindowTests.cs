@@ -73,6 +73,8 @@ namespace Kernel.Tests
             finally
             {
                 timer.Stop();
+                // Takes the quit that Application.Exit posted, so it does not end the next test's dialog.
+                Application.DoEvents();
                 File.Delete(action);
                 RTContext.AssemblyResolver = resolver;
             }
