@@ -37,7 +37,7 @@ namespace FISCA.Observer
             {
                 _LogWriter = new StreamWriter(_logFile, true, Encoding.UTF8);
 
-                bool flag = false;
+                bool moduleFound = false;
                 StackTrace st = new StackTrace();
                 if (st != null && st.FrameCount > 0 && st.GetFrames() != null)
                 {
@@ -52,7 +52,7 @@ namespace FISCA.Observer
                             // escaping rule, so commas and quotes in values keep the five columns
                             // intact.
                             _LogWriter.WriteLine("\"" + action.Replace("\"", "\"\"") + "\",\"" + value.Replace("\"", "\"\"") + "\",\"" + mi.ModuleTitle.Replace("\"","\"\"") + "\",\"" + mi.ModuleUri.Replace("\"", "\"\"") + "\",\"" + mi.ModuleVersion.Replace("\"", "\"\"") + "\"");
-                            flag = true;
+                            moduleFound = true;
                             break;
                         }
                     }
@@ -60,7 +60,7 @@ namespace FISCA.Observer
 
                 // No registered frame was found, so the three module columns are written as empty
                 // quoted fields.
-                if(!flag )
+                if(!moduleFound )
                 {
                     _LogWriter.WriteLine("\"" + action.Replace("\"", "\"\"") + "\",\"" + value.Replace("\"", "\"\"") + "\",\"\",\"\",\"\"");
                 }
