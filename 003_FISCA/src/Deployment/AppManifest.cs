@@ -215,9 +215,9 @@ namespace FISCA.Deployment
             {
                 this.MediaMirrors = new MediaMirrorCollection();
 
-                foreach (XElement xmiur in x.Elements("Mirror"))
+                foreach (XElement mirror in x.Elements("Mirror"))
                 {
-                    this.MediaMirrors.Add(new MediaMirror(xmiur.Value, xmiur.AttributeBool("AcceptPing", true)));
+                    this.MediaMirrors.Add(new MediaMirror(mirror.Value, mirror.AttributeBool("AcceptPing", true)));
                 }
 
                 this.MediaMirrors.DetectRoundtripTimeAsync();
