@@ -460,17 +460,17 @@ namespace FISCA.Deployment
             {
                 // Progress is keyed by URL. When the same URL starts again, for example on a
                 // retry, its count is reset to 0 so its bytes are not counted twice.
-                string tripping = e.Trip.TargetUrl;
-                Updater.OnProgressMessage(string.Format("開始下載檔案...\n{0}", tripping));
+                string url = e.Trip.TargetUrl;
+                Updater.OnProgressMessage(string.Format("開始下載檔案...\n{0}", url));
                 lock (CurrentProgress)
                 {
-                    if (CurrentProgress.ContainsKey(tripping))
+                    if (CurrentProgress.ContainsKey(url))
                     {
-                        CurrentProgress[tripping] = 0;
+                        CurrentProgress[url] = 0;
                     }
                     else
                     {
-                        CurrentProgress.Add(tripping, 0);
+                        CurrentProgress.Add(url, 0);
                     }
                 }
             }
@@ -481,10 +481,10 @@ namespace FISCA.Deployment
             /// </summary>
             void Http_TripProgressChanged(object sender, HttpTripEventArgs e)
             {
-                string tripping = e.Trip.TargetUrl;
+                string url = e.Trip.TargetUrl;
                 lock (CurrentProgress)
                 {
-                    CurrentProgress[tripping] = e.Trip.BytesReceived;
+                    CurrentProgress[url] = e.Trip.BytesReceived;
                 }
 
                 int curValue = GetCurrentProgressValue();
@@ -495,10 +495,10 @@ namespace FISCA.Deployment
 
             void Http_TripCompleted(object sender, HttpTripEventArgs e)
             {
-                string tripping = e.Trip.TargetUrl;
+                string url = e.Trip.TargetUrl;
                 lock (CurrentProgress)
                 {
-                    CurrentProgress[tripping] = e.Trip.BytesReceived;
+                    CurrentProgress[url] = e.Trip.BytesReceived;
                 }
                 int curValue = GetCurrentProgressValue();
                 int percentage = CalcProgress(curValue);
