@@ -53,11 +53,9 @@ namespace FISCA
         /// </summary>
         public static UpdateRequest UpdateAsync(Module mod, bool forceUpdate)
         {
-            bool isLocalModule = mod.IsLocalModule;
-            UpdateRequest result;
-            if (isLocalModule)
+            if (mod.IsLocalModule)
             {
-                result = null;
+                return null;
             }
             else
             {
@@ -71,9 +69,8 @@ namespace FISCA
                     req.WaitComplete();
                     mod.IsDownloading = false;
                 });
-                result = req;
+                return req;
             }
-            return result;
         }
 
         public static void UpdateAsync(UpdateRequest req)
@@ -111,14 +108,10 @@ namespace FISCA
         {
             get
             {
-                Dictionary<UpdateHelper, UpdateRequest> requests = UpdateManager.Requests;
-                IEnumerable<UpdateRequest> result;
-                lock (requests)
+                lock (UpdateManager.Requests)
                 {
-                    List<UpdateRequest> list = new List<UpdateRequest>(UpdateManager.Requests.Values);
-                    result = list.AsReadOnly();
+                    return new List<UpdateRequest>(UpdateManager.Requests.Values).AsReadOnly();
                 }
-                return result;
             }
         }
 
@@ -143,8 +136,7 @@ namespace FISCA
                 request.SetCheckVersion();
                 if (hasNewVersion)
                 {
-                    bool flag = UpdateManager.DownloadStarted != null;
-                    if (flag)
+                    if (UpdateManager.DownloadStarted != null)
                     {
                         UpdateManager.DownloadStarted(null, new UpdateEventArgs(request));
                     }
@@ -275,8 +267,7 @@ namespace FISCA
         /// </summary>
         private static void Client_DownloadProgressChanged(object sender, DownloadProgressEventHandler e)
         {
-            Dictionary<UpdateHelper, UpdateRequest> requests = UpdateManager.Requests;
-            lock (requests)
+            lock (UpdateManager.Requests)
             {
                 UpdateProgress progress = UpdateManager.Requests[sender as UpdateHelper].Progress;
                 progress.Percentage = e.ProgressPercentage;
@@ -290,8 +281,7 @@ namespace FISCA
         /// </summary>
         private static void Resolver_ProgressMessage(object sender, ProgressMessageEventArgs e)
         {
-            Dictionary<UpdateHelper, UpdateRequest> requests = UpdateManager.Requests;
-            lock (requests)
+            lock (UpdateManager.Requests)
             {
                 UpdateManager.Requests[UpdateManager.Clients[sender as ManifestResolver]].Progress.Message.AppendLine(e.Message);
             }
@@ -299,8 +289,7 @@ namespace FISCA
 
         private static void Client_ProgressMessage(object sender, ProgressMessageEventArgs e)
         {
-            Dictionary<UpdateHelper, UpdateRequest> requests = UpdateManager.Requests;
-            lock (requests)
+            lock (UpdateManager.Requests)
             {
                 UpdateManager.Requests[sender as UpdateHelper].Progress.Message.AppendLine(e.Message);
             }
@@ -317,8 +306,7 @@ namespace FISCA
             resolver.VerifySignature = true;
             req.Updater = new UpdateHelper(resolver, new InstallDescriptor(req.InstallFolder));
             UpdateManager.EnqueueRequest(req);
-            bool flag = UpdateManager.RequestStarted != null;
-            if (flag)
+            if (UpdateManager.RequestStarted != null)
             {
                 UpdateManager.RequestStarted(null, new UpdateEventArgs(req));
             }
