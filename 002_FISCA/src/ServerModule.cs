@@ -40,10 +40,10 @@ namespace FISCA
                             Registry(moduleUrl);
                         }
 
-                    }).ContinueWith(delegate(Task x)
+                    }).ContinueWith(delegate(Task task)
                     {
-                        if (x.Exception != null)
-                            foreach (var item in x.Exception.InnerExceptions)
+                        if (task.Exception != null)
+                            foreach (var item in task.Exception.InnerExceptions)
                             {
                                 OutputException(item);
                             }                        
@@ -113,7 +113,7 @@ namespace FISCA
             DSXmlHelper helper = new DSXmlHelper("Request");
             helper.AddElement(".", "URL", url);
 
-            IResponse ret = DSAServices.AdminConnection.SendRequest("UDMService.ForceRegistry", helper);
+            DSAServices.AdminConnection.SendRequest("UDMService.ForceRegistry", helper);
         }
 
         private static VersionStatus CheckUpdate(string moduleName)
@@ -123,9 +123,7 @@ namespace FISCA
 
             IResponse ret = DSAServices.AdminConnection.SendRequest("UDMService.CheckUpdate", helper);
 
-            XElement modules = XElement.Parse(ret.GetRawXml());
-
-            return new VersionStatus(modules);
+            return new VersionStatus(XElement.Parse(ret.GetRawXml()));
         }
 
         private static void Update(string moduleName)
@@ -133,7 +131,7 @@ namespace FISCA
             DSXmlHelper helper = new DSXmlHelper("Request");
             helper.AddElement(".", "ModuleName", moduleName);
 
-            IResponse ret = DSAServices.AdminConnection.SendRequest("UDMService.UpdateModule", helper);
+            DSAServices.AdminConnection.SendRequest("UDMService.UpdateModule", helper);
         }
     }
 
