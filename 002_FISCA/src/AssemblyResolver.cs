@@ -139,7 +139,7 @@ namespace FISCA
         /// Applies the same rule over the map, then loads the chosen file. Load errors are not
         /// caught here.
         /// </summary>
-        private Assembly SearchAssembly(AssemblyName rName, Dictionary<string, string> searchBase)
+        private Assembly SearchAssembly(AssemblyName requestName, Dictionary<string, string> searchBase)
         {
             KeyValuePair<string, string>? result = null;
 
@@ -147,10 +147,10 @@ namespace FISCA
             foreach (KeyValuePair<string, string> asm in searchBase)
             {
                 AssemblyName asmName = new AssemblyName(asm.Key);
-                if (asmName.Name == rName.Name)
+                if (asmName.Name == requestName.Name)
                     result = asm;
 
-                if (result != null && result.Value.Key == rName.FullName)
+                if (result != null && result.Value.Key == requestName.FullName)
                     break;
 
             }

@@ -691,8 +691,8 @@ namespace FISCA
             this.Startups = startups.AsReadOnly();
 
             //向觀察中心註冊此模組事件
-            foreach (StartupPoint o in this.Startups)
-                FISCA.Observer.ModuleIdentiy.Add(this.Title, this.Uri, "" + this.CurrentVersion ,o.Method);
+            foreach (StartupPoint startup in this.Startups)
+                FISCA.Observer.ModuleIdentiy.Add(this.Title, this.Uri, "" + this.CurrentVersion ,startup.Method);
         }
 
         /// <summary>

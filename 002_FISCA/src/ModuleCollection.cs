@@ -44,10 +44,10 @@ namespace FISCA
         /// </summary>
         public static void UdpateAllAsync(this IEnumerable<Module> modules)
         {
-            foreach (Module o in modules)
+            foreach (Module module in modules)
             {
-                if (o.IsAutoUpdate)
-                    UpdateManager.UpdateAsync(o);
+                if (module.IsAutoUpdate)
+                    UpdateManager.UpdateAsync(module);
             }
         }
     }

@@ -30,8 +30,8 @@ namespace FISCA
         public List<ServiceInfo> GetServiceList()
         {
             List<ServiceInfo> retVal = new List<ServiceInfo>();
-            foreach (var obj in _services)
-                retVal.Add(new ServiceInfo(obj.Key, obj.Value));
+            foreach (var entry in _services)
+                retVal.Add(new ServiceInfo(entry.Key, entry.Value));
                     
             return retVal;
         }

@@ -96,7 +96,7 @@ namespace FISCA
             console.SetApartmentState(ApartmentState.STA);
             console.Start();
 
-            Application.ThreadExit += delegate(object e, EventArgs o)
+            Application.ThreadExit += delegate(object sender, EventArgs args)
             {
                 if (RTContext.IsCurrentOnUIThread)
                 {
