@@ -20,8 +20,8 @@ namespace FISCA
             this.AppUrl = string.Empty;
             this.InstallFolder = string.Empty;
             this.StartProcess = string.Empty;
-            this.CompleteWater = new ManualResetEventSlim(true);
-            this.CheckVersionWater = new ManualResetEventSlim(true);
+            this.CompleteWaiter = new ManualResetEventSlim(true);
+            this.CheckVersionWaiter = new ManualResetEventSlim(true);
             this.Progress = new UpdateProgress();
             this.Updater = null;
             this.Log = new UpdateLog();
@@ -106,26 +106,26 @@ namespace FISCA
         }
 
         internal UpdateLog Log { get; set; }
-        private ManualResetEventSlim CheckVersionWater { get; set; }
-        private ManualResetEventSlim CompleteWater { get; set; }
+        private ManualResetEventSlim CheckVersionWaiter { get; set; }
+        private ManualResetEventSlim CompleteWaiter { get; set; }
 
         /// <summary>
         /// Called for each run, so a reused request blocks its waiters again.
         /// </summary>
         internal void ResetWait()
         {
-            this.CheckVersionWater.Reset();
-            this.CompleteWater.Reset();
+            this.CheckVersionWaiter.Reset();
+            this.CompleteWaiter.Reset();
         }
 
         internal void SetCheckVersion()
         {
-            this.CheckVersionWater.Set();
+            this.CheckVersionWaiter.Set();
         }
 
         internal void SetComplete()
         {
-            this.CompleteWater.Set();
+            this.CompleteWaiter.Set();
         }
 
         /// <summary>
@@ -134,19 +134,19 @@ namespace FISCA
         /// </summary>
         public void WaitCheckVersion()
         {
-            this.CheckVersionWater.Wait();
+            this.CheckVersionWaiter.Wait();
         }
 
         public void WaitComplete()
         {
-            this.CompleteWater.Wait();
+            this.CompleteWaiter.Wait();
         }
 
         public bool IsCheckVersionDone
         {
             get
             {
-                return this.CheckVersionWater.IsSet;
+                return this.CheckVersionWaiter.IsSet;
             }
         }
 
@@ -154,7 +154,7 @@ namespace FISCA
         {
             get
             {
-                return this.CompleteWater.IsSet;
+                return this.CompleteWaiter.IsSet;
             }
         }
 
