@@ -129,7 +129,7 @@ namespace FISCA
                     }
                     count++;
                 }
-                DealySaveTimer.Change(new TimeSpan(0, 1, 0), new TimeSpan(0, 0, 0, 0, -1));
+                DealySaveTimer.Change(new TimeSpan(0, 1, 0), Timeout.InfiniteTimeSpan);
             }
             catch (Exception ex)
             {
@@ -166,7 +166,7 @@ namespace FISCA
                 else
                 {
                     GetStorageProvider().Save(saveXml);
-                    DealySaveTimer.Change(new TimeSpan(0, 0, 10), new TimeSpan(0, 0, 0, 0, -1));
+                    DealySaveTimer.Change(new TimeSpan(0, 0, 10), Timeout.InfiniteTimeSpan);
                 }
 
             }
