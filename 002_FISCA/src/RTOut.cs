@@ -79,7 +79,7 @@ namespace FISCA
             {
                 sb.AppendLine(XHelper.Format(xmlValue));
             }
-            catch (global::System.Exception)
+            catch (Exception)
             {
                 sb.AppendLine(xmlValue);
             }
@@ -134,7 +134,7 @@ namespace FISCA
 
         private static void OutputStack(int skips)
         {
-            StackTrace trace = new global::System.Diagnostics.StackTrace(skips + 1, true);
+            StackTrace trace = new StackTrace(skips + 1, true);
             for (int i = 1; i < trace.FrameCount; i++)
             {
                 if (i > 3)

@@ -50,7 +50,7 @@ namespace FISCA
                     });
                 
             }
-            catch (global::System.Exception ex)
+            catch (Exception ex)
             {
                 OutputException(ex);
             }
