@@ -48,9 +48,9 @@ namespace FISCA.Internal
 
 
             // Escaping keeps names containing < or & from breaking the request XML.
-            XmlHelper var = new XmlHelper(string.Format("<Name>{0}</Name>", System.Security.SecurityElement.Escape(name)));
+            XmlHelper request = new XmlHelper(string.Format("<Name>{0}</Name>", System.Security.SecurityElement.Escape(name)));
 
-            Envelope rsp = DSNameServer.SendRequest("DS.NameService.GetAccessPointInfo", new Envelope(var));
+            Envelope rsp = DSNameServer.SendRequest("DS.NameService.GetAccessPointInfo", new Envelope(request));
 
             e.Result = rsp.Body;
         }

@@ -60,9 +60,9 @@ namespace FISCA.Internal
 
 
             // Escaped so that keywords with markup characters still form valid XML.
-            XmlHelper var = new XmlHelper(string.Format("<Name>{0}</Name>", System.Security.SecurityElement.Escape(keyword)));
+            XmlHelper request = new XmlHelper(string.Format("<Name>{0}</Name>", System.Security.SecurityElement.Escape(keyword)));
 
-            Envelope rsp =  DSNameServer.SendRequest("DS.NameService.GetTop10", new Envelope (var));
+            Envelope rsp =  DSNameServer.SendRequest("DS.NameService.GetTop10", new Envelope (request));
 
             e.Result = rsp.Body;
                     
@@ -81,11 +81,11 @@ namespace FISCA.Internal
             }
             else
             {
-                XmlHelper var = new XmlHelper(e.Result as IXmlable);
+                XmlHelper response = new XmlHelper(e.Result as IXmlable);
 
                 // The grid is replaced, not appended to.
                 this.dgvNames.Rows.Clear();
-                foreach (XmlElement app in var.GetElements("Application"))
+                foreach (XmlElement app in response.GetElements("Application"))
                 {
                     XHelper xh = new XHelper();
                     string name = app.GetAttribute("Name");
