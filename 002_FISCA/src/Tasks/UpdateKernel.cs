@@ -42,14 +42,14 @@ namespace FISCA.Tasks
 			{
 				// ALPHA, BETA or STABLE, in any case, sets the channel. Any other value gives null, which keeps
 				// Stable and turns auto-update off.
-				var isBeta = GetVersionOption();
+				var option = GetVersionOption();
 
-				if (isBeta.HasValue)
-					kmodule.VersionOption = isBeta.Value;
+				if (option.HasValue)
+					kmodule.VersionOption = option.Value;
 				else
 					kmodule.VersionOption = VersionOption.Stable;
 
-				kmodule.IsAutoUpdate = isBeta.HasValue;
+				kmodule.IsAutoUpdate = option.HasValue;
 			}
 				
 			if (kmodule.IsAutoUpdate)
@@ -79,13 +79,13 @@ namespace FISCA.Tasks
             Success = false;
 
             Internal.WaitKernelUpdating waitscreen = new Internal.WaitKernelUpdating(ureq);
-            waitscreen.FormClosed += delegate(Object e, FormClosedEventArgs o)
+            waitscreen.FormClosed += delegate(Object sender, FormClosedEventArgs e)
             {
                 if (waitscreen.RestartRequired == false)
                     Success = true;
             };
 
-            waitscreen.UpdateComplete += delegate(Object e, EventArgs o)
+            waitscreen.UpdateComplete += delegate(Object sender, EventArgs e)
             {
                 kmodule.IsDownloading = false;
             };

@@ -41,7 +41,7 @@ namespace FISCA.Tasks
 			// Without a control box, the window shows no title-bar close button while updates run.
 			progress.ControlBox = false;
 
-			progress.FormClosed += delegate(object e, FormClosedEventArgs o)
+			progress.FormClosed += delegate(object sender, FormClosedEventArgs e)
 			{
 				// Updates downloaded during the wait are committed before the queue moves on to
 				// loading.

@@ -34,7 +34,7 @@ namespace FISCA.Tasks
 			}
 
 			screen.FormClosed += new FormClosedEventHandler(
-				(e,o)=> {
+				(sender,e)=> {
 					if (DSAServices.IsLogined)
 					{
 						ApplicationStarter.ShowInitMessageForm();
