@@ -27,7 +27,7 @@ namespace FISCA.Tasks
 		{		
 			// Installed before any entry point runs. StartMainWindow's close handler later saves
 			// this same provider.
-			InitializePresenationPreference();
+			InitializePresentationPreference();
 		
 			ApplicationStarter.SetInitStepDescription("掃描加值模組啟動資訊...");
 
@@ -143,7 +143,7 @@ namespace FISCA.Tasks
 			}
 		}
 
-		private static void InitializePresenationPreference()
+		private static void InitializePresentationPreference()
 		{
 			FISCA.Presentation.MotherForm.XPreferenceProvider = 
 				new Internal.UserPreferenceProvider(FISCA.Authentication.DSAServices.UserAccount);
