@@ -87,7 +87,6 @@ namespace FISCA.Internal
                 this.dgvNames.Rows.Clear();
                 foreach (XmlElement app in response.GetElements("Application"))
                 {
-                    XHelper xh = new XHelper();
                     string name = app.GetAttribute("Name");
                     string title = string.Empty;
                     // Names starting with ta. or sa., in any letter case, are left out of the

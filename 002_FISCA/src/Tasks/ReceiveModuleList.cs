@@ -38,9 +38,7 @@ namespace FISCA.Tasks
 			}
 			else
 			{
-				List<Module> _installs = new List<Module>(Module.GetInstallModuleList());
-
-				installs.AddRange(_installs);
+				installs.AddRange(Module.GetInstallModuleList());
 			}
                      
             installs.Add(GetDefaultModules());
