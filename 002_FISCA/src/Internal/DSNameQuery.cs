@@ -182,7 +182,7 @@ namespace FISCA.Internal
             // btnConfirm
             // 
             this.btnConfirm.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
-            this.btnConfirm.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+            this.btnConfirm.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             this.btnConfirm.BackColor = System.Drawing.Color.Transparent;
             this.btnConfirm.ColorTable = DevComponents.DotNetBar.eButtonColor.BlueWithBackground;
             this.btnConfirm.Location = new System.Drawing.Point(503, 301);
@@ -195,7 +195,7 @@ namespace FISCA.Internal
             // 
             // txtKeyword
             // 
-            this.txtKeyword.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.txtKeyword.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             // 
             // 
             // 
@@ -213,7 +213,7 @@ namespace FISCA.Internal
             this.dgvNames.AllowUserToAddRows = false;
             this.dgvNames.AllowUserToDeleteRows = false;
             this.dgvNames.AllowUserToResizeRows = false;
-            this.dgvNames.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.dgvNames.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.dgvNames.BackgroundColor = System.Drawing.Color.White;
             this.dgvNames.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dgvNames.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {

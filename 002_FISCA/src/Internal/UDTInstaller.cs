@@ -96,7 +96,7 @@ namespace FISCA.Internal
             // btnConfirm
             // 
             this.btnConfirm.AccessibleRole = AccessibleRole.PushButton;
-            this.btnConfirm.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            this.btnConfirm.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.btnConfirm.BackColor = Color.Transparent;
             this.btnConfirm.ColorTable = DevComponents.DotNetBar.eButtonColor.BlueWithBackground;
             this.btnConfirm.Location = new Point(436, 60);
@@ -124,7 +124,7 @@ namespace FISCA.Internal
             // 
             // txtFilePath
             // 
-            this.txtFilePath.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.txtFilePath.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             // 
             // 
             // 
@@ -138,7 +138,7 @@ namespace FISCA.Internal
             // btnBrowser
             // 
             this.btnBrowser.AccessibleRole = AccessibleRole.PushButton;
-            this.btnBrowser.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+            this.btnBrowser.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             this.btnBrowser.BackColor = Color.Transparent;
             this.btnBrowser.ColorTable = DevComponents.DotNetBar.eButtonColor.BlueWithBackground;
             this.btnBrowser.Location = new Point(535, 11);

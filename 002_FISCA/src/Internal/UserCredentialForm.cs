@@ -75,7 +75,7 @@ namespace FISCA.Internal
             // 
             // txtAccount
             // 
-            this.txtAccount.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.txtAccount.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             // 
             // 
             // 
@@ -89,7 +89,7 @@ namespace FISCA.Internal
             // 
             // txtPassword
             // 
-            this.txtPassword.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.txtPassword.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             // 
             // 
             // 
@@ -104,7 +104,7 @@ namespace FISCA.Internal
             // 
             // labelX3
             // 
-            this.labelX3.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.labelX3.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.labelX3.AutoSize = true;
             this.labelX3.BackColor = System.Drawing.Color.Transparent;
             // 
@@ -120,7 +120,7 @@ namespace FISCA.Internal
             // 
             // labelX2
             // 
-            this.labelX2.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.labelX2.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.labelX2.AutoSize = true;
             this.labelX2.BackColor = System.Drawing.Color.Transparent;
             // 
@@ -137,7 +137,7 @@ namespace FISCA.Internal
             // btnExit
             // 
             this.btnExit.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
-            this.btnExit.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            this.btnExit.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.btnExit.BackColor = System.Drawing.Color.Transparent;
             this.btnExit.ColorTable = DevComponents.DotNetBar.eButtonColor.BlueWithBackground;
             this.btnExit.DialogResult = DialogResult.Cancel;
@@ -153,7 +153,7 @@ namespace FISCA.Internal
             // btnLogin
             // 
             this.btnLogin.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
-            this.btnLogin.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            this.btnLogin.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
             this.btnLogin.BackColor = System.Drawing.Color.Transparent;
             this.btnLogin.ColorTable = DevComponents.DotNetBar.eButtonColor.BlueWithBackground;
             this.btnLogin.Location = new System.Drawing.Point(211, 92);

@@ -65,7 +65,7 @@ namespace FISCA.Tasks
 		private Internal.LoginForm NewLoginForm()
 		{
 			Internal.LoginForm form = new Internal.LoginForm();
-			((DevComponents.DotNetBar.Office2007Form)form).Icon = Info.Icon;
+			form.Icon = Info.Icon;
 
 			if (Info.LoginFormLogo != null)
 				form.SetPicture(Info.LoginFormLogo);
