@@ -60,9 +60,9 @@ namespace FISCA.Internal
 
 
             // Escaped so that keywords with markup characters still form valid XML.
-            XmlHelper var = new XmlHelper(string.Format("<Name>{0}</Name>", System.Security.SecurityElement.Escape(keyword)));
+            XmlHelper request = new XmlHelper(string.Format("<Name>{0}</Name>", System.Security.SecurityElement.Escape(keyword)));
 
-            Envelope rsp =  DSNameServer.SendRequest("DS.NameService.GetTop10", new Envelope (var));
+            Envelope rsp =  DSNameServer.SendRequest("DS.NameService.GetTop10", new Envelope (request));
 
             e.Result = rsp.Body;
                     
@@ -81,13 +81,12 @@ namespace FISCA.Internal
             }
             else
             {
-                XmlHelper var = new XmlHelper(e.Result as IXmlable);
+                XmlHelper response = new XmlHelper(e.Result as IXmlable);
 
                 // The grid is replaced, not appended to.
                 this.dgvNames.Rows.Clear();
-                foreach (XmlElement app in var.GetElements("Application"))
+                foreach (XmlElement app in response.GetElements("Application"))
                 {
-                    XHelper xh = new XHelper();
                     string name = app.GetAttribute("Name");
                     string title = string.Empty;
                     // Names starting with ta. or sa., in any letter case, are left out of the
@@ -183,7 +182,7 @@ namespace FISCA.Internal
             // btnConfirm
             // 
             this.btnConfirm.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
-            this.btnConfirm.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Right)));
+            this.btnConfirm.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             this.btnConfirm.BackColor = System.Drawing.Color.Transparent;
             this.btnConfirm.ColorTable = DevComponents.DotNetBar.eButtonColor.BlueWithBackground;
             this.btnConfirm.Location = new System.Drawing.Point(503, 301);
@@ -196,7 +195,7 @@ namespace FISCA.Internal
             // 
             // txtKeyword
             // 
-            this.txtKeyword.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.txtKeyword.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             // 
             // 
             // 
@@ -214,7 +213,7 @@ namespace FISCA.Internal
             this.dgvNames.AllowUserToAddRows = false;
             this.dgvNames.AllowUserToDeleteRows = false;
             this.dgvNames.AllowUserToResizeRows = false;
-            this.dgvNames.Anchor = ((AnchorStyles)((AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right)));
+            this.dgvNames.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.dgvNames.BackgroundColor = System.Drawing.Color.White;
             this.dgvNames.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
             this.dgvNames.Columns.AddRange(new System.Windows.Forms.DataGridViewColumn[] {
