@@ -12,7 +12,7 @@ using Xunit;
 namespace Kernel.Tests
 {
     /// <summary>
-    /// J9/J10: the diagnostics arguments (options/diagarguments.xml), the server's app list changed
+    /// The diagnostics arguments (options/diagarguments.xml), the server's app list changed
     /// through Module, and the licence service, against the server stand-in started in-process.
     /// </summary>
     public class DiagTests : IDisposable

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Kernel.Tests
 {
-    /// <summary>J4: signing in through the built-in LoginForm, against the server stand-in in-process.</summary>
+    /// <summary>Signing in through the built-in LoginForm, against the server stand-in in-process.</summary>
     public class LoginFormTests : IDisposable
     {
         private readonly DSAServer.Server Server;

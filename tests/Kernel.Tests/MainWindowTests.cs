@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Kernel.Tests
 {
-    /// <summary>J7: the main window and the user's preferences.</summary>
+    /// <summary>The main window and the user's preferences.</summary>
     public class MainWindowTests
     {
         // Where LocalConfiguration keeps options/config.xml.

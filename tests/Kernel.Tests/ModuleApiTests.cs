@@ -13,7 +13,7 @@ using Xunit;
 
 namespace Kernel.Tests
 {
-    /// <summary>J8: the module API of the kernel.</summary>
+    /// <summary>The module API of the kernel.</summary>
     public class ModuleApiTests
     {
         [Fact]

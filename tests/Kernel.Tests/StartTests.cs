@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Kernel.Tests
 {
-    /// <summary>J1/J2: what drarelix hands the kernel, and the kernel's start queue.</summary>
+    /// <summary>What drarelix hands the kernel, and the kernel's start queue.</summary>
     public class StartTests
     {
         [Fact]

@@ -39,7 +39,7 @@ namespace Kernel.Tests
         [MainMethod("Chain6")] public static void Chain6() { Started.Add("Chain6"); }
     }
 
-    /// <summary>J6: module loading, entry points started by priority and dependency.</summary>
+    /// <summary>Module loading, entry points started by priority and dependency.</summary>
     public class StartupTests
     {
         private static void LoadModuleWith(params string[] methods)

@@ -15,7 +15,7 @@ using Xunit;
 namespace Kernel.Tests
 {
     /// <summary>
-    /// J3/J5 update path on one thread: manifests and files published in the static folder of the
+    /// The update path on one thread: manifests and files published in the static folder of the
     /// server stand-in, UpdateHelper writing the script, script.exe applying it.
     /// </summary>
     public class UpdateTests : IDisposable
