@@ -26,7 +26,7 @@ namespace Kernel.Tests
         [Fact]
         public void MainWindowShowsAndSavesThePreferencesOnClosing()
         {
-            MotherForm.XPreferenceProvider = new UserPreferenceProvider("j7.window");
+            MotherForm.XPreferenceProvider = new UserPreferenceProvider("test.window");
             var context = new FiscaAppContext();
 
             new FISCA.Tasks.StartMainWindow(new AppInfo(null, SystemIcons.Application, null), context).Execute();
@@ -43,7 +43,7 @@ namespace Kernel.Tests
             main.Hide();
 
             // MotherForm keeps its window in "MotherForm"; the closing handler wrote it to the file.
-            Assert.Contains("MotherForm", SavedPreferences("j7.window").Value);
+            Assert.Contains("MotherForm", SavedPreferences("test.window").Value);
         }
 
         [Fact]
@@ -86,17 +86,17 @@ namespace Kernel.Tests
         [Fact]
         public void PreferencesAreKeptPerUserThroughTheConfigFile()
         {
-            var alice = new UserPreferenceProvider("alice@j7");
+            var alice = new UserPreferenceProvider("alice@test");
             alice["Grid"] = new XElement("Columns", new XAttribute("Width", "120"));
             alice.Save();
 
-            Assert.Equal("120", (string)new UserPreferenceProvider("alice@j7")["Grid"].Attribute("Width"));
-            Assert.Null(new UserPreferenceProvider("bob@j7")["Grid"]);
-            Assert.Contains("120", SavedPreferences("alice@j7").Value);
+            Assert.Equal("120", (string)new UserPreferenceProvider("alice@test")["Grid"].Attribute("Width"));
+            Assert.Null(new UserPreferenceProvider("bob@test")["Grid"]);
+            Assert.Contains("120", SavedPreferences("alice@test").Value);
 
             alice["Grid"] = null;
             alice.Save();
-            Assert.Null(new UserPreferenceProvider("alice@j7")["Grid"]);
+            Assert.Null(new UserPreferenceProvider("alice@test")["Grid"]);
         }
     }
 }

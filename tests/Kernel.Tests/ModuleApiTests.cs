@@ -21,16 +21,16 @@ namespace Kernel.Tests
         {
             var calls = new List<string>();
             int third = 0;
-            Features.Register("j8.wiz.first", args => { calls.Add("first"); return ContinueDirection.Next; });
-            Features.Register("j8.wiz.plain", args => { calls.Add("plain"); });
-            Features.Register("j8.wiz.third", args =>
+            Features.Register("test.wiz.first", args => { calls.Add("first"); return ContinueDirection.Next; });
+            Features.Register("test.wiz.plain", args => { calls.Add("plain"); });
+            Features.Register("test.wiz.third", args =>
             {
                 calls.Add("third");
                 return ++third == 1 ? ContinueDirection.Backup : ContinueDirection.Next;
             });
 
             var arg = new ArgDictionary();
-            Features.Invoke(arg, "j8.wiz.first", "j8.wiz.plain", "j8.wiz.third");
+            Features.Invoke(arg, "test.wiz.first", "test.wiz.plain", "test.wiz.third");
 
             // Backup from the third step passes over the plain feature, which cannot be backed up to.
             Assert.Equal(new[] { "first", "plain", "third", "first", "plain", "third" }, calls);
@@ -40,12 +40,12 @@ namespace Kernel.Tests
         public void WizardSkipGoesOnInTheLastDirectionAndCancelStops()
         {
             var calls = new List<string>();
-            Features.Register("j8.skip.a", args => { calls.Add("a"); return ContinueDirection.Next; });
-            Features.Register("j8.skip.b", args => { calls.Add("b"); return ContinueDirection.Skip; });
-            Features.Register("j8.skip.c", args => { calls.Add("c"); return ContinueDirection.Cancel; });
-            Features.Register("j8.skip.d", args => { calls.Add("d"); return ContinueDirection.Next; });
+            Features.Register("test.skip.a", args => { calls.Add("a"); return ContinueDirection.Next; });
+            Features.Register("test.skip.b", args => { calls.Add("b"); return ContinueDirection.Skip; });
+            Features.Register("test.skip.c", args => { calls.Add("c"); return ContinueDirection.Cancel; });
+            Features.Register("test.skip.d", args => { calls.Add("d"); return ContinueDirection.Next; });
 
-            Features.Invoke(null, "j8.skip.a", "j8.skip.b", "j8.skip.c", "j8.skip.d");
+            Features.Invoke(null, "test.skip.a", "test.skip.b", "test.skip.c", "test.skip.d");
 
             Assert.Equal(new[] { "a", "b", "c" }, calls);
         }
@@ -53,13 +53,13 @@ namespace Kernel.Tests
         [Fact]
         public void RegisterRefusesATakenCodeButReplacesATriedOne()
         {
-            Assert.True(Features.TryRegister("j8.taken", args => { }));
-            Features.Register("j8.taken", args => ContinueDirection.Cancel);
+            Assert.True(Features.TryRegister("test.taken", args => { }));
+            Features.Register("test.taken", args => ContinueDirection.Cancel);
 
-            Assert.Equal(ContinueDirection.Cancel, Features.Invoke("j8.taken"));
-            Assert.Throws<FeatureException>(() => Features.Register("j8.taken", args => { }));
-            Assert.Throws<ArgumentException>(() => Features.Register("j8 bad code", args => { }));
-            Assert.Throws<FeatureException>(() => Features.Invoke("j8.missing"));
+            Assert.Equal(ContinueDirection.Cancel, Features.Invoke("test.taken"));
+            Assert.Throws<FeatureException>(() => Features.Register("test.taken", args => { }));
+            Assert.Throws<ArgumentException>(() => Features.Register("test bad code", args => { }));
+            Assert.Throws<FeatureException>(() => Features.Invoke("test.missing"));
         }
 
         [Fact]
@@ -104,22 +104,22 @@ namespace Kernel.Tests
         public void EveryNotificationIsKeptInTheHistory()
         {
             RTContext.SetUIThread();
-            NotifyService.Notify("j8.first", "", null);
-            NotifyService.Notify("j8.second", "", null);
+            NotifyService.Notify("test.first", "", null);
+            NotifyService.Notify("test.second", "", null);
             NotifyService.Cleanup();
 
             // Under Mono the second balloon closes the first inside ShowBalloonTip.
-            Assert.Equal(new[] { "j8.first", "j8.second" }, NotifyService.NotifyList.Select(item => item == null ? null : item.Title));
+            Assert.Equal(new[] { "test.first", "test.second" }, NotifyService.NotifyList.Select(item => item == null ? null : item.Title));
         }
 
         [Fact]
         public void ObserverReportKeepsLoggingAfterARowThatFails()
         {
             FISCA.Observer.ObserverReport.Log(null, "lost");
-            FISCA.Observer.ObserverReport.Log("j8.open", "a,\"b\"");
+            FISCA.Observer.ObserverReport.Log("test.open", "a,\"b\"");
 
             string file = Directory.GetFiles(Path.Combine(Application.StartupPath, "Observer"), "Observer.*.csv").OrderBy(File.GetLastWriteTimeUtc).Last();
-            Assert.Contains("\"j8.open\",\"a,\"\"b\"\"\",\"\",\"\",\"\"", File.ReadAllText(file));
+            Assert.Contains("\"test.open\",\"a,\"\"b\"\"\",\"\",\"\",\"\"", File.ReadAllText(file));
         }
 
         [Fact]
