@@ -66,10 +66,8 @@ namespace GreeningManagementTools.DAL
             // An empty dpUrl list still sends an empty <DynamicPackage/> element, which may clear
             // the stored list on the server; a null list throws.
             req.Append("<DynamicPackage>");
-            string url;
-            foreach (string u in dpUrl)
+            foreach (string url in dpUrl)
             {
-                url = u;
                 req.Append(string.Format("<url><![CDATA[{0}]]></url>", url));
             }
             req.Append("</DynamicPackage>");
@@ -78,9 +76,8 @@ namespace GreeningManagementTools.DAL
             // Each address becomes its own <url> child, e.g. two addresses give two <url> elements
             // inside <APUrl>.
             req.Append("<APUrl>");
-            foreach (string u in apUrl)
+            foreach (string url in apUrl)
             {
-                url = u;
                 req.Append(string.Format("<url><![CDATA[{0}]]></url>", url));
             }
             req.Append("</APUrl>");
