@@ -75,7 +75,7 @@ namespace drarelix
             this.Name = "InitStyle";
             this.Text = "Init Style";
             this.WindowState = System.Windows.Forms.FormWindowState.Minimized;
-            this.Load += new System.EventHandler(this.LoginDialog_Load);
+            this.Load += new System.EventHandler(this.InitStyle_Load);
             this.ResumeLayout(false);
 
         }
@@ -85,7 +85,7 @@ namespace drarelix
         /// Closing the form as soon as it loads means showing it only runs the DotNetBar styling
         /// setup once before the main platform starts.
         /// </summary>
-        private void LoginDialog_Load(object sender, EventArgs e)
+        private void InitStyle_Load(object sender, EventArgs e)
         {
             this.Close();
         }
