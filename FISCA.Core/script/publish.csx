@@ -1,5 +1,5 @@
 // Publishes a folder as an update source for drarelix (kernel or module), with the Mono C# shell:
-//   csharp -r:build/FISCA.Core.dll -s 003_FISCA/script/publish.csx FILES TARGET VERSION [stable|beta|alpha] [KEY.xml]
+//   csharp -r:build/FISCA.Core.dll -s FISCA.Core/script/publish.csx FILES TARGET VERSION [stable|beta|alpha] [KEY.xml]
 // FILES: the folder whose files make up the release. TARGET: the app's folder under the server
 // stand-in's www/; it gets TARGET/app.xml and TARGET/<option>/ (release.xml and the files).
 // KEY.xml (an RSA private key, RSACryptoServiceProvider.ToXmlString(true)) signs both manifests.
